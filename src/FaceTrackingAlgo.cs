@@ -73,7 +73,7 @@ namespace Presto
 
             // The file name is appended to appDir directly, so appDir must end with a path
             // separator. A failure is only reported; construction still completes.
-            if (!FaceDetectDLL.InitCascade(Encoding.ASCII.GetBytes(appDir + @"data\haarcascade_frontalface_alt.xml")))
+            if (!FaceDetectDLL.InitCascade(Encoding.ASCII.GetBytes(appDir + @"data\haarcascade_frontalface_alt.xml" + "\0")))
             {
                 Util.ShowError("Presto was unable to find the face detection data file" +
                                  "\n\nThe Presto installation may be corrupted.  It is recommended that you re-install Presto");
@@ -192,7 +192,7 @@ namespace Presto
             // as that media path plus "_Presto_model.txt".
             string path = VegasUtil.GetMediaPath(TrackingData.SelectedVideoTrack.Events[0]) + m_model_ext;
 
-            int err = FaceDetectDLL.SaveModel(Encoding.UTF8.GetBytes(path));
+            int err = FaceDetectDLL.SaveModel(Encoding.UTF8.GetBytes(path + "\0"));
 
             if (err != 0)
             {
@@ -221,7 +221,7 @@ namespace Presto
 
         public void LoadModel(string model_path, bool skip_learning)
         {
-            int err = FaceDetectDLL.LoadModel(Encoding.UTF8.GetBytes(model_path));
+            int err = FaceDetectDLL.LoadModel(Encoding.UTF8.GetBytes(model_path + "\0"));
 
             if (err != 0)
             {
@@ -480,7 +480,7 @@ namespace Presto
             // The detection set index restarts for each newly opened video.
             m_current_detections_set_index = 0;
 
-            if (!FaceDetectDLL.OpenVideoFile(Encoding.UTF8.GetBytes(m_current_video.RenderedMediaPath)))
+            if (!FaceDetectDLL.OpenVideoFile(Encoding.UTF8.GetBytes(m_current_video.RenderedMediaPath + "\0")))
             {
                 throw new FileNotFoundException("Unable to open video file", m_current_video.RenderedMediaPath);                
             }
@@ -632,7 +632,7 @@ namespace Presto
                             int faces = FaceDetectDLL.FaceDetect(m_current_video.GetMediaFrameIndex(m_frame),
                                                                     false,
                                                                     MinObjectSize,
-                                                                    Encoding.ASCII.GetBytes(DetectionImagePath),
+                                                                    Encoding.ASCII.GetBytes(DetectionImagePath + "\0"),
                                                                     result_buffer, result_buffer.Length);
 
                             if (faces < 0)
@@ -775,7 +775,7 @@ namespace Presto
                             int faces = FaceDetectDLL.FaceDetect(m_current_video.GetMediaFrameIndex(m_frame),
                                                                     true,
                                                                     MinObjectSize,
-                                                                    Encoding.ASCII.GetBytes(DetectionImagePath),
+                                                                    Encoding.ASCII.GetBytes(DetectionImagePath + "\0"),
                                                                     result_buffer, result_buffer.Length);
 
                             if (faces < 0)

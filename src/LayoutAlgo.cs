@@ -321,7 +321,7 @@ namespace Presto
 
             if (File.Exists(mask_filename) == false)
             {
-                int create_mask_res = FaceDetectDLL.MakeMask(Encoding.UTF8.GetBytes(mask_filename), 
+                int create_mask_res = FaceDetectDLL.MakeMask(Encoding.UTF8.GetBytes(mask_filename + "\0"), 
                                                              size.Width, size.Height, mask_type);
                 if (create_mask_res != 0)
                 {

@@ -202,7 +202,7 @@ namespace Presto
         static int ProcessSlide (Media slide_media, int analysis_height)
         {
             var result = FeaturePtsDLL.GenerateFeaturePts
-                            (System.Text.Encoding.UTF8.GetBytes (slide_media.FilePath), analysis_height);
+                            (System.Text.Encoding.UTF8.GetBytes (slide_media.FilePath + "\0"), analysis_height);
 
             // Negative results are keys of FeaturePtsLibErrorMessage.
             if (result != 0)
@@ -259,7 +259,7 @@ namespace Presto
 
             Util.LogString ("AutoRegister: temp image: " + RegistrationImagePath);
 
-            if (! FeaturePtsDLL.OpenVideoFile (Encoding.UTF8.GetBytes (m_screen_video.RenderedMediaPath)))
+            if (! FeaturePtsDLL.OpenVideoFile (Encoding.UTF8.GetBytes (m_screen_video.RenderedMediaPath + "\0")))
             {
                 throw new FileNotFoundException
                     ("Unable to open video file", m_screen_video.RenderedMediaPath);
@@ -315,7 +315,7 @@ namespace Presto
                 {
                     int index = FeaturePtsDLL.TryRegisterFrame 
                             (m_screen_video.GetMediaFrameIndex (x), m_screen_video.FrameHeight, 
-                             0, 7, Encoding.UTF8.GetBytes (RegistrationImagePath));
+                             0, 7, Encoding.UTF8.GetBytes (RegistrationImagePath + "\0"));
 
                     // -1 means no slide matched; anything lower is a library error listed in
                     // FeaturePtsLibErrorMessage.
@@ -446,7 +446,7 @@ namespace Presto
                 int current_index = -1;
                 int prev_index = -1;
 
-                if (! FeaturePtsDLL.OpenVideoFile (Encoding.UTF8.GetBytes (m_screen_video.RenderedMediaPath)))
+                if (! FeaturePtsDLL.OpenVideoFile (Encoding.UTF8.GetBytes (m_screen_video.RenderedMediaPath + "\0")))
                 {
                     throw new FileNotFoundException
                         ("Unable to open video file", m_screen_video.RenderedMediaPath);
