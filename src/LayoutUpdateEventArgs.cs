@@ -3,7 +3,7 @@ using System;
 namespace Presto
 {
   /// <summary>
-  /// Carries no data; handlers learn only that the layout changed.
+  /// Tells handlers that the layout changed; RestoreKeyframes asks them to restore the presenter keyframes too.
   /// </summary>
   public delegate void LayoutUpdateEventHandler( object sender, LayoutUpdateEventArgs args ) ;
 
@@ -11,6 +11,9 @@ namespace Presto
   {
     public LayoutUpdateEventArgs() : base() {}
 
+    public LayoutUpdateEventArgs( bool restoreKeyframes ) : base() { RestoreKeyframes = restoreKeyframes ; }
+
+    public bool RestoreKeyframes { get; private set; }
   } ;
 
 }

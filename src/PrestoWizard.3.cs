@@ -717,7 +717,7 @@ namespace Presto
 
             ProcessingTabControl.SelectedIndex = 1;  // show progress tab
             Util.LogStringWithTimestamp("ProcessPresentation start");
-            ProcessPresentation(this, null);  // Synchronous
+            ProcessProject(this, null);  // Synchronous
             Util.LogStringWithTimestamp("ProcessPresentation end");
             // The summary tab is shown whenever the call returns, whether processing finished or
             // was cancelled.
@@ -742,7 +742,7 @@ namespace Presto
             Util.LogButtonPress(RestoreKeyframesButton);
             RestoreKeyframesButton.Enabled = false;
 
-            UpdatePresentation(this, new LayoutUpdateEventArgs(true));
+            PresenterOptionsChanged(this, new LayoutUpdateEventArgs(true));
 
             RestoreKeyframesButton.Enabled = true;
         }
@@ -752,7 +752,7 @@ namespace Presto
             Util.LogCheckBox(sender as CheckBox);
             if (!m_loading_settings)
             {
-                UpdatePresentation(this, null);
+                PresenterOptionsChanged(this, null);
             }
         }
 
@@ -761,7 +761,7 @@ namespace Presto
             Util.LogCheckBox(SlideMarkerCheckBox);
             if (!m_loading_settings)
             {   
-                PresentationMarkersChanged(this, null);
+                SlideOptionsChanged(this, null);
             }
         }
 
@@ -770,7 +770,7 @@ namespace Presto
             Util.LogNumericUpDown(TransitionTimeControl);
             if (!m_loading_settings)
             {
-                PresentationMarkersChanged(this, null);
+                SlideOptionsChanged(this, null);
             }
         }
 
@@ -800,7 +800,7 @@ namespace Presto
                                                         // e.g. "Checkerboard\Large Squares"
             if (!m_loading_settings)
             {
-                PresentationMarkersChanged(this, null);
+                SlideOptionsChanged(this, null);
             }
         }
 
@@ -888,7 +888,7 @@ namespace Presto
                 // Recomputing from the stored LR and UD snaps the picture to the position the
                 // rounded values describe.
                 RefreshPresenterImage(); // some rounding correction
-                UpdatePresentation(this, null);
+                PresenterOptionsChanged(this, null);
             }
         }
         #endregion
@@ -941,7 +941,7 @@ namespace Presto
             Util.LogString("Size = " + m_size_height.ToString("F2",
                 CultureInfo.InvariantCulture));
 
-            UpdatePresentation(this, null);
+            PresenterOptionsChanged(this, null);
         }
         #endregion
 
@@ -956,7 +956,7 @@ namespace Presto
             Util.LogString("Size = " + m_size_height.ToString("F2",
                 CultureInfo.InvariantCulture));
             RefreshPresenterImage();
-            UpdatePresentation(this, null);
+            PresenterOptionsChanged(this, null);
         }
 
         private void ZoomMinusButton_Click(object sender, EventArgs e)
@@ -966,7 +966,7 @@ namespace Presto
             Util.LogString("Size = " + m_size_height.ToString("F2",
                 CultureInfo.InvariantCulture));
             RefreshPresenterImage();
-            UpdatePresentation(this, null);
+            PresenterOptionsChanged(this, null);
         }
 
         private void ResetSizeButton_Click(object sender, EventArgs e)
@@ -974,7 +974,7 @@ namespace Presto
             Util.LogButtonPress(ResetSizeButton);
             PresenterSize = PrestoProjectSettings.DefaultPresenterSize;
             RefreshPresenterImage();
-            UpdatePresentation(this, null);
+            PresenterOptionsChanged(this, null);
         }
         #endregion
 
@@ -1046,7 +1046,7 @@ namespace Presto
             Util.LogButtonPress(RefreshLayoutButton);
             // The view is rebuilt before the event is raised.
             RefreshLayoutSequenceView();
-            UpdateLayoutSequence(this, null);
+            SlideLayoutChanged(this, null);
         }
         #endregion
     }

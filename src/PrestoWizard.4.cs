@@ -45,7 +45,7 @@ namespace Presto
             LayoutSequence.Add(cursorTC, li);
 
             RefreshLayoutSequenceView();
-            am(this, null);
+            SlideLayoutChanged(this, null);
             // This reselects the row at the old index, not the moved item's new row.
             LayoutSequenceView.Items[index].Selected = true;
             LayoutSequenceView.Items[index].EnsureVisible();
@@ -71,7 +71,7 @@ namespace Presto
                 LayoutSequence.Remove(tc);
 
             RefreshLayoutSequenceView();
-            am(this, null);
+            SlideLayoutChanged(this, null);
         }
 
         private void AddAtCursorButton_Click(object sender, EventArgs e)
@@ -147,10 +147,11 @@ namespace Presto
                 LayoutSequenceView.Focus();
             }
 
-            am(this, null);
+            SlideLayoutChanged(this, null);
         }
 
 
+        private EventHandler at;
         /// <summary>
         /// Subscribers are kept in a separate delegate field, which the button handler raises with
         /// a null argument.
@@ -168,7 +169,7 @@ namespace Presto
             // The handlers run before the view is rebuilt, so the view shows the reset sequence.
             at(this, null);
             RefreshLayoutSequenceView();
-            am(this, null);
+            SlideLayoutChanged(this, null);
         }
 
         private void LayoutPictureBox_DoubleClick(object sender, EventArgs e)
@@ -498,6 +499,7 @@ namespace Presto
         }
 
 
+        private EventHandler au;
         /// <summary>
         /// Like ResetLayout, this stores subscribers in its own delegate field, and the save button
         /// raises it with a null argument.
