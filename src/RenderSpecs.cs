@@ -26,7 +26,8 @@ namespace Presto
 
         public override int GetHashCode ()
         {
-            return Resolution.GetHashCode () ^ Math.Round (PixelAspectRatio, 3).GetHashCode ();
+            // Equal specs may differ in aspect by up to 0.001, so only the size goes into the hash.
+            return Resolution.GetHashCode ();
         }
 
         public override bool Equals (object obj)
