@@ -27,15 +27,18 @@ namespace Presto.Tests
                 key.SetValue("AppDir", AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
         }
 
-        public static void Run(string exe, string args)
+        /// <summary>Runs a tool and returns what it wrote to its standard output.</summary>
+        public static string Run(string exe, string args)
         {
-            var psi = new ProcessStartInfo(exe, args) { UseShellExecute = false, RedirectStandardError = true, CreateNoWindow = true };
+            var psi = new ProcessStartInfo(exe, args) { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true, CreateNoWindow = true };
             using (Process p = Process.Start(psi))
             {
-                string err = p.StandardError.ReadToEnd();
+                var err = p.StandardError.ReadToEndAsync();
+                string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
                 if (p.ExitCode != 0)
-                    throw new InvalidOperationException(exe + " " + args + " failed: " + err);
+                    throw new InvalidOperationException(exe + " " + args + " failed: " + err.Result);
+                return output;
             }
         }
 
