@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -34,7 +33,7 @@ namespace Presto
                 Util.LogLinkClicked(LinkLabel);
                 try
                 {
-                    Process.Start(new ProcessStartInfo(releaseNotesUrl) { UseShellExecute = true });
+                    Util.OpenWithSystem(releaseNotesUrl);
                 }
                 catch (Exception ex)
                 {

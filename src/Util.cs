@@ -114,12 +114,24 @@ namespace Presto
             string target = File.Exists(local) ? local : webRoot + "/" + page;
             try
             {
-                Process.Start(new ProcessStartInfo(target) { UseShellExecute = true });
+                OpenWithSystem(target);
             }
             catch (Exception e)
             {
                 LogString("Unable to show web page " + target + ": " + e.Message);
             }
+        }
+
+        /// <summary>
+        /// Opens a file or address with the system's opener. Mono's shell execute does not reach
+        /// xdg-open, so on Unix it is started by name.
+        /// </summary>
+        public static void OpenWithSystem(string target)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                Process.Start(new ProcessStartInfo("xdg-open", "\"" + target + "\"") { UseShellExecute = false });
+            else
+                Process.Start(new ProcessStartInfo(target) { UseShellExecute = true });
         }
 
         /// <summary>
