@@ -118,7 +118,8 @@ namespace Sony.Vegas
         /// <summary>Shows the control in a window of its floating size; closing the window raises its Closed event.</summary>
         public void LoadDockView(DockableControl control)
         {
-            var form = new Form { Text = control.DisplayName, ClientSize = control.DefaultFloatingSize };
+            var form = new Form { Text = control.DisplayName, ClientSize = control.DefaultFloatingSize,
+                AutoScaleDimensions = new SizeF(6F, 13F), AutoScaleMode = AutoScaleMode.Font }; // grows with the font as the panel does
             control.Dock = DockStyle.Fill;
             form.Controls.Add(control);
             form.FormClosed += (s, e) => control.OnClosed();
