@@ -54,8 +54,8 @@ namespace Presto.Tests
         public void TheUpdateCheckShowsReleaseNotesOnlyForANewerBuild()
         {
             // The appcast address is the code's own: its host name is pointed at this machine, which serves it.
-            if (!File.ReadAllText("/etc/hosts").Contains("www.brightfield.example"))
-                File.AppendAllText("/etc/hosts", "127.0.0.1 www.brightfield.example\n");
+            string hosts = File.ReadAllText("/etc/hosts");
+            File.AppendAllText("/etc/hosts", "127.0.0.1 www.brightfield.example\n");
             var listener = new HttpListener();
             listener.Prefixes.Add("http://+:80/presto/");
             listener.Start();
@@ -85,6 +85,7 @@ namespace Presto.Tests
             finally
             {
                 listener.Close();
+                File.WriteAllText("/etc/hosts", hosts);
             }
         }
 
