@@ -190,7 +190,7 @@ namespace Sony.Vegas
         internal void Raise(Action<Vegas> raise)
         {
             if (m_vegas != null)
-                raise(m_vegas);
+                UndoBlock.Raise(raise, m_vegas);
         }
 
         static string Num(double d) { return d.ToString("R", CultureInfo.InvariantCulture); }

@@ -145,14 +145,37 @@ namespace Sony.Vegas
         public void ViewCursor(bool center) { }
     }
 
-    /// <summary>Records Cancel; the stand-in does not roll anything back.</summary>
+    /// <summary>
+    /// Records Cancel; the stand-in does not roll anything back. The host's change events made
+    /// inside undo blocks are raised once, when the outermost block closes.
+    /// </summary>
     public class UndoBlock : IDisposable
     {
-        public UndoBlock(string label) { }
+        static int s_depth;
+        static readonly List<KeyValuePair<Action<Vegas>, Vegas>> s_pending = new List<KeyValuePair<Action<Vegas>, Vegas>>();
+
+        public UndoBlock(string label) { s_depth++; }
 
         public bool Cancel { get; set; }
 
-        public void Dispose() { }
+        public void Dispose()
+        {
+            if (--s_depth > 0)
+                return;
+            var pending = new List<KeyValuePair<Action<Vegas>, Vegas>>(s_pending);
+            s_pending.Clear();
+            foreach (var p in pending)
+                p.Key(p.Value);
+        }
+
+        internal static void Raise(Action<Vegas> raise, Vegas vegas)
+        {
+            var p = new KeyValuePair<Action<Vegas>, Vegas>(raise, vegas);
+            if (s_depth == 0)
+                raise(vegas);
+            else if (!s_pending.Contains(p))
+                s_pending.Add(p);
+        }
     }
 
     public enum DockWindowStyle { FixedBottom }
