@@ -616,13 +616,13 @@ namespace Presto
         }
 
         /// <summary>
-        /// selected_indices must be non-empty and valid in the refreshed view, and ProcessProject
-        /// must have a subscriber; otherwise this throws.
+        /// selected_indices must be non-empty and valid in the refreshed view, and
+        /// SlideLayoutChanged must have a subscriber; otherwise this throws.
         /// </summary>
         private void SlideLayoutRefresh(List<int> selected_indices)
         {
             RefreshLayoutSequenceView();
-            ProcessProject(this, null);
+            SlideLayoutChanged(this, null);
 
             foreach (int index in selected_indices)
                 LayoutSequenceView.Items[index].Selected = true;
@@ -651,7 +651,7 @@ namespace Presto
                     video.Height = settings.Resolution.Height;
                     video.PixelAspectRatio = settings.PixelAspectRatio;
                     m_vegas.UpdateUI();
-                    ProcessProject(this, null);
+                    SlideLayoutChanged(this, null);
                 }
                 ManageFormatButtons();
             }
