@@ -16,26 +16,15 @@ namespace Presto.Tests
         string dir;
         PrestoControl control;
 
-        /// <summary>Answers the host's open dialog by typing the files into it and clicking Open.</summary>
+        /// <summary>Answers the host's open dialog as its Open button does: the names are kept, closing is no Cancel.</summary>
         static DialogResult Pick(Form f, string[] files)
         {
             var dialog = f.GetType().GetField("owner", Any)?.GetValue(f) as FileDialog;
             if (dialog == null)
                 return DialogResult.Cancel;
-            ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Any).GetValue(dialog)).Text = string.Join(" ", files.Select(p => "\"" + p + "\""));
-            // Mono's dialog deadlocks closing while a thumbnail thread waits on the UI: stop each such thread first.
-            object view = typeof(FileDialog).GetField("mwfFileView", Any).GetValue(dialog);
-            for (int i = 0, same = 0; same < 5 && i < 200; i++)
-            {
-                object thumbs = TestHost.Field<object>(view, "thumbCreator");
-                if (thumbs != null)
-                    thumbs.GetType().GetField("stopped", Any).SetValue(thumbs, true);
-                System.Threading.Thread.Sleep(20);
-                Application.DoEvents();
-                same = thumbs == TestHost.Field<object>(view, "thumbCreator") ? same + 1 : 0;
-            }
-            typeof(FileDialog).GetMethod("OnClickOpenSaveButton", Any).Invoke(dialog, new object[] { null, EventArgs.Empty });
-            return f.DialogResult;
+            typeof(FileDialog).GetField("fileNames", Any).SetValue(dialog, files);
+            typeof(FileDialog).GetField("disable_form_closed_event", Any).SetValue(dialog, true);
+            return DialogResult.OK;
         }
 
         static void Click(PrestoWizard wizard, string handler, params string[] files)
