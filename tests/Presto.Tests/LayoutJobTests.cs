@@ -24,8 +24,7 @@ namespace Presto.Tests
         {
             dir = TestMedia.NewFolder("layout");
             string[] slides = Enumerable.Range(1, 3).Select(n => TestMedia.Slide(dir, "slide" + n, n)).ToArray();
-            string face = TestMedia.FaceClip(dir, "face", 18, 0.3, 0.7), presenter = Path.Combine(dir, "presenter.mov");
-            TestMedia.Run("ffmpeg", "-loglevel error -i \"" + face + "\" -f lavfi -i sine=duration=18 -c:v copy -shortest \"" + presenter + "\"");
+            string presenter = TestMedia.WithSound(TestMedia.FaceClip(dir, "face", 18, 0.3, 0.7));
             string screen = TestMedia.ScreenClip(dir, "screen", slides, 6);
             vegas = new Vegas();
             vegas.SaveProjectAs(Path.Combine(dir, "talk.veg"));
@@ -52,13 +51,7 @@ namespace Presto.Tests
         void Call(string handler, object sender, EventArgs args, params string[] files)
         {
             TestHost.Answer = f => {
-                FieldInfo owner = f.GetType().GetField("owner", Any);
-                if (owner == null)
-                    return DialogResult.Cancel;
-                // As the Open button does: the names are kept, and closing no longer counts as Cancel.
-                typeof(FileDialog).GetField("fileNames", Any).SetValue(owner.GetValue(f), files);
-                typeof(FileDialog).GetField("disable_form_closed_event", Any).SetValue(owner.GetValue(f), true);
-                return DialogResult.OK;
+                return TestHost.PickFiles(f, files);
             };
             w.GetType().GetMethod(handler, Any).Invoke(w, new object[] { sender, args });
         }

@@ -16,20 +16,9 @@ namespace Presto.Tests
         string dir;
         PrestoControl control;
 
-        /// <summary>Answers the host's open dialog as its Open button does: the names are kept, closing is no Cancel.</summary>
-        static DialogResult Pick(Form f, string[] files)
-        {
-            var dialog = f.GetType().GetField("owner", Any)?.GetValue(f) as FileDialog;
-            if (dialog == null)
-                return DialogResult.Cancel;
-            typeof(FileDialog).GetField("fileNames", Any).SetValue(dialog, files);
-            typeof(FileDialog).GetField("disable_form_closed_event", Any).SetValue(dialog, true);
-            return DialogResult.OK;
-        }
-
         static void Click(PrestoWizard wizard, string handler, params string[] files)
         {
-            TestHost.Answer = f => Pick(f, files);
+            TestHost.Answer = f => TestHost.PickFiles(f, files);
             wizard.GetType().GetMethod(handler, Any).Invoke(wizard, new object[] { null, EventArgs.Empty });
             TestHost.Answer = f => DialogResult.Cancel;
         }
@@ -50,9 +39,7 @@ namespace Presto.Tests
             if (media)
             {
                 string[] slide_files = Enumerable.Range(1, 3).Select(n => TestMedia.Slide(dir, "s" + n, n)).ToArray();
-                string presenter = Path.Combine(dir, "presenter.mov");
-                TestMedia.Run("ffmpeg", "-loglevel error -i \"" + TestMedia.FaceClip(dir, "face", 15, 0.3, 0.7, 5)
-                                        + "\" -f lavfi -i sine=d=15 -c:v copy -shortest \"" + presenter + "\"");
+                string presenter = TestMedia.WithSound(TestMedia.FaceClip(dir, "face", 15, 0.3, 0.7, 5));
                 Click(wizard, "PresenterBrowseButton_Click", presenter);
                 Click(wizard, "ScreenBrowseButton_Click", TestMedia.ScreenClip(dir, "screen", slide_files, 5));
                 TestHost.Field<RadioButton>(wizard, "PresenterLeftRadioButton").Checked = true;
@@ -199,7 +186,7 @@ namespace Presto.Tests
             // Debugging() is the constant m_debug (false), so the Save Model button stays hidden;
             // the event is raised through its delegate as the button's handler does.
             Assert.False(wizard.Debugging());
-            string model = Path.Combine(dir, "presenter.mov_Presto_model.txt");
+            string model = Path.Combine(dir, "face.sound.mov_Presto_model.txt");
 
             TestHost.Raise(wizard, "au", EventArgs.Empty);
 

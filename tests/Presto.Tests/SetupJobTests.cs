@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Sony.Vegas;
@@ -26,7 +25,7 @@ namespace Presto.Tests
             m_wizard = TestHost.Wizard(TestHost.StartPanel(m_vegas));
             if (seconds == 0)
                 return;
-            Click("PresenterBrowseButton", WithSound(TestMedia.FaceClip(m_dir, "talk", seconds, 0.3, 0.6)));
+            Click("PresenterBrowseButton", TestMedia.WithSound(TestMedia.FaceClip(m_dir, "talk", seconds, 0.3, 0.6)));
             string[] slides = { TestMedia.Slide(m_dir, "s1", 1), TestMedia.Slide(m_dir, "s2", 2) };
             Click("ScreenBrowseButton", TestMedia.ScreenClip(m_dir, "screen", slides, seconds / 2));
             TestHost.Field<RadioButton>(m_wizard, "PresenterRightRadioButton").Checked = true;
@@ -37,33 +36,13 @@ namespace Presto.Tests
         {
             Assert.True(TestHost.Field<Button>(m_wizard, button).Enabled, button + " is disabled");
             TestHost.Answer = f => {
-                ComboBox name = f.Controls.OfType<ComboBox>().FirstOrDefault(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
-                if (name == null || files.Length == 0)
-                    return DialogResult.OK;
-                // Mono's file view makes thumbnails on a thread that holds this lock while it calls back
-                // into the dialog: closing the dialog then would deadlock, so wait for a free moment.
-                object thumbnails = TestHost.Field<object>(f.Controls.Cast<Control>().First(c => c.GetType().Name == "MWFFileView"), "thumbCreator");
-                object busy = thumbnails == null ? new object() : TestHost.Field<object>(thumbnails, "lockobject");
-                if (!Monitor.TryEnter(busy))
-                    return DialogResult.None;
-                try {
-                    name.Text = string.Join(" ", files.Select(x => "\"" + x + "\""));
-                    f.AcceptButton.PerformClick();
-                } finally {
-                    Monitor.Exit(busy);
-                }
-                return f.DialogResult;
+                TestHost.PickFiles(f, files);
+                return DialogResult.OK;
             };
             m_wizard.GetType().GetMethod(button + "_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m_wizard, new object[] { null, EventArgs.Empty });
             TestHost.Answer = f => DialogResult.Cancel;
         }
 
-        string WithSound(string clip)
-        {
-            string path = Path.ChangeExtension(clip, ".sound.mov");
-            TestMedia.Run("ffmpeg", "-loglevel error -y -i \"" + clip + "\" -f lavfi -i sine=frequency=440 -shortest -c:v copy -c:a pcm_s16le \"" + path + "\"");
-            return path;
-        }
 
         static bool Marked(Track t, Guid id) { return t.CustomData.GetBytes(id) != null; }
 
@@ -71,7 +50,7 @@ namespace Presto.Tests
         public void GetVideo()
         {
             Start(0);
-            string a = WithSound(TestMedia.FaceClip(m_dir, "a", 2, 0.3, 0.6, 25)), b = WithSound(TestMedia.FaceClip(m_dir, "b", 1, 0.6, 0.3, 25));
+            string a = TestMedia.WithSound(TestMedia.FaceClip(m_dir, "a", 2, 0.3, 0.6, 25)), b = TestMedia.WithSound(TestMedia.FaceClip(m_dir, "b", 1, 0.6, 0.3, 25));
             Assert.False(TestHost.Field<Button>(m_wizard, "ScreenBrowseButton").Enabled);
             Click("PresenterBrowseButton", a, b);
 

@@ -34,6 +34,18 @@ namespace Presto.Tests
             s_timer.Start();
         }
 
+        /// <summary>Answers the host's open dialog as its Open button does: the names are kept, closing is no Cancel.</summary>
+        public static DialogResult PickFiles(Form f, string[] files)
+        {
+            const BindingFlags any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+            var dialog = f.GetType().GetField("owner", any)?.GetValue(f) as FileDialog;
+            if (dialog == null)
+                return DialogResult.Cancel;
+            typeof(FileDialog).GetField("fileNames", any).SetValue(dialog, files);
+            typeof(FileDialog).GetField("disable_form_closed_event", any).SetValue(dialog, true);
+            return DialogResult.OK;
+        }
+
         public static string TextOf(Control c)
         {
             FieldInfo message = c.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);

@@ -90,6 +90,14 @@ namespace Presto.Tests
             return clip;
         }
 
+        /// <summary>The clip with a tone as its sound, as a presenter recording has.</summary>
+        public static string WithSound(string clip)
+        {
+            string path = Path.ChangeExtension(clip, ".sound.mov");
+            Run("ffmpeg", "-loglevel error -y -i \"" + clip + "\" -f lavfi -i sine=frequency=440 -shortest -c:v copy -c:a pcm_s16le \"" + path + "\"");
+            return path;
+        }
+
         /// <summary>A slide: a title, a coloured shape and lines of text that differ from slide to slide.</summary>
         public static string Slide(string dir, string name, int n)
         {
