@@ -21,12 +21,15 @@ namespace Sony.Vegas
             return items.FirstOrDefault(m => m.FilePath == full);
         }
 
-        /// <summary>The media already in the pool, or the file probed and added.</summary>
+        /// <summary>The media already in the pool, or the file probed and added (taken back if the undo block it was added in is cancelled).</summary>
         public Media AddMedia(string path)
         {
             Media m = Find(path);
             if (m == null)
+            {
                 Add(m = new Media(Path.GetFullPath(path)));
+                UndoBlock.Imported(this, m);
+            }
             return m;
         }
 

@@ -55,9 +55,18 @@ namespace Sony.Vegas
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    /// <summary>Keyframes or envelope points: Clear leaves the one at 0.</summary>
+    /// <summary>Keyframes or envelope points, one per position: adding at a position that holds one replaces it. Clear leaves the one at 0.</summary>
     public class KeyframeList<T> : HostList<T> where T : class
     {
+        public override void Add(T item)
+        {
+            int i = items.FindIndex(x => key(x) == key(item));
+            if (i < 0)
+                base.Add(item);
+            else
+                items[i] = item;
+        }
+
         public void Clear()
         {
             int keep = (Count > 0 && key(items[0]).ToMilliseconds() == 0) ? 1 : 0;

@@ -146,32 +146,48 @@ namespace Sony.Vegas
     }
 
     /// <summary>
-    /// Records Cancel; the stand-in does not roll anything back. The host's change events made
-    /// inside undo blocks are raised once, when the outermost block closes.
+    /// A block that ends with Cancel set takes back the media imported into the pool inside it;
+    /// the stand-in rolls nothing else back. The host's change events made inside undo blocks
+    /// are raised once, when the outermost block closes.
     /// </summary>
     public class UndoBlock : IDisposable
     {
-        static int s_depth;
+        static readonly Stack<UndoBlock> s_open = new Stack<UndoBlock>();
         static readonly List<KeyValuePair<Action<Vegas>, Vegas>> s_pending = new List<KeyValuePair<Action<Vegas>, Vegas>>();
+        readonly List<KeyValuePair<MediaPool, Media>> m_imported = new List<KeyValuePair<MediaPool, Media>>();
 
-        public UndoBlock(string label) { s_depth++; }
+        public UndoBlock(string label) { s_open.Push(this); }
 
         public bool Cancel { get; set; }
 
         public void Dispose()
         {
-            if (--s_depth > 0)
+            if (Cancel)
+                foreach (var i in m_imported)
+                    i.Key.Remove(i.Value);
+            s_open.Pop();
+            if (s_open.Count > 0)
+            {
+                if (!Cancel)
+                    s_open.Peek().m_imported.AddRange(m_imported);
                 return;
+            }
             var pending = new List<KeyValuePair<Action<Vegas>, Vegas>>(s_pending);
             s_pending.Clear();
             foreach (var p in pending)
                 p.Key(p.Value);
         }
 
+        internal static void Imported(MediaPool pool, Media media)
+        {
+            if (s_open.Count > 0)
+                s_open.Peek().m_imported.Add(new KeyValuePair<MediaPool, Media>(pool, media));
+        }
+
         internal static void Raise(Action<Vegas> raise, Vegas vegas)
         {
             var p = new KeyValuePair<Action<Vegas>, Vegas>(raise, vegas);
-            if (s_depth == 0)
+            if (s_open.Count == 0)
                 raise(vegas);
             else if (!s_pending.Contains(p))
                 s_pending.Add(p);

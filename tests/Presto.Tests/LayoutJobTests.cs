@@ -95,6 +95,13 @@ namespace Presto.Tests
             return new[] { b.TopLeft.X, b.BottomRight.X - b.TopLeft.X };
         }
 
+        /// <summary>The presenter's pan-crop keyframes: position and corners of each.</summary>
+        string PanCrop()
+        {
+            return string.Join(" ", ((VideoEvent)w.PresenterVideoTrack.Events[0]).VideoMotion.Keyframes.Select(k =>
+                k.Position.ToMilliseconds() + ":" + k.Bounds.TopLeft.X + "," + k.Bounds.TopLeft.Y + "," + k.Bounds.BottomRight.X + "," + k.Bounds.BottomRight.Y));
+        }
+
         string Masks() { return string.Join(",", w.MaskTrack.Events.Select(e => Path.GetFileName(e.ActiveTake.MediaPath))); }
 
         string Sequence() { return PrestoWizard.LayoutSequenceToString(w.LayoutSequence); }
@@ -167,6 +174,7 @@ namespace Presto.Tests
             float[] crop = Crop();
             VideoMotionKeyframes keys = ((VideoEvent)w.PresenterVideoTrack.Events[0]).VideoMotion.Keyframes;
             int count = keys.Count;
+            string panCrop = PanCrop();
             Reapplied(() => w.ShadowCheckBox.Checked = true);
             Assert.True(w.MaskTrack.ParentTrackMotion.ShadowEnabled);
             Assert.Contains("_L2_", Masks());
@@ -182,7 +190,8 @@ namespace Presto.Tests
             Assert.True(Crop()[1] > zoomed);
             Reapplied(() => Click("ResetSizeButton"));
             Assert.Equal(PrestoProjectSettings.DefaultPresenterSize, w.PresenterSize);
-            Assert.Equal(crop, Crop());
+            // Each re-apply sets the keyframe at each position again: none is added beside it.
+            Assert.Equal(panCrop, PanCrop());
 
             Reapplied(() => Mouse("PresenterSizePicture", 20, 10));
             Assert.NotEqual(crop[0], Crop()[0]);

@@ -150,6 +150,7 @@ namespace Presto.Tests
 
             Assert.Contains(TestHost.Dialogs, d => d.Contains("has the same file name as a slide already in the list"));
             Assert.Equal(new[] { first }, m_wizard.SlidePaths);
+            Assert.Null(m_vegas.Project.MediaPool.Find(second));
             m_vegas.DockForm.Close();
         }
 
