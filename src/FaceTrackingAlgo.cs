@@ -411,6 +411,8 @@ namespace Presto
                 m_total_frames_to_process += v.Frames;
             }
 
+            m_show_debug_overlay = show_debug_overlay;
+
             // Every model slot is reset and configured, not only the slots that presenters use.
             int n = FaceDetectDLL.GetNumModels();
 
@@ -438,8 +440,6 @@ namespace Presto
             PrepareToLearnModel();
 
             m_no_tracking_regions = GetNoTrackingRegions();
-
-            m_show_debug_overlay = show_debug_overlay;
 
             m_progress = 0;
 
@@ -669,6 +669,8 @@ namespace Presto
                                 if (r == DialogResult.OK)
                                 {
                                     present = true;
+                                    // A presenter still to learn goes on at the last step.
+                                    m_learn_step = 1;
                                 }
                                 else
                                 {

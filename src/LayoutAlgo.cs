@@ -258,7 +258,7 @@ namespace Presto
                     // s, event start 60 s gives 15 s into the event, which is 75 s on the
                     // timeline.
                     Timecode relative_marker_timecode = marker.Position - e.ActiveTake.Offset; 
-                    if (relative_marker_timecode >= TimecodeExt.TimeZero && relative_marker_timecode <= e.ActiveTake.MediaStream.Length)
+                    if (relative_marker_timecode >= TimecodeExt.TimeZero && relative_marker_timecode <= e.Length)
                     {
                         Timecode timeline_timecode = e.Start + relative_marker_timecode;
                         AddLayoutItem(sequence, timeline_timecode, LayoutItem.LayoutEffect.Transition, new_layout);

@@ -21,7 +21,7 @@ namespace Presto
         {
             // Aspect ratios closer than 0.001 count as equal, so slightly different float values
             // for one ratio still match.
-            return (Resolution == r.Resolution) && (Math.Abs (PixelAspectRatio - r.PixelAspectRatio) < 0.001);
+            return ! ReferenceEquals (r, null) && (Resolution == r.Resolution) && (Math.Abs (PixelAspectRatio - r.PixelAspectRatio) < 0.001);
         }
 
         public override int GetHashCode ()
@@ -43,12 +43,12 @@ namespace Presto
 
         public static bool operator == (RenderSpecs spec1, RenderSpecs spec2)
         {
-            return spec1.Equals (spec2);
+            return ReferenceEquals (spec1, null) ? ReferenceEquals (spec2, null) : spec1.Equals (spec2);
         }
 
         public static bool operator != (RenderSpecs spec1, RenderSpecs spec2)
         {
-            return ! spec1.Equals (spec2);
+            return ! (spec1 == spec2);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Sony.Vegas;
 using System.Globalization;
 using System.IO;
@@ -75,6 +76,12 @@ namespace Presto
             Timecode time_adj = (content_start + content_duration) - AbsoluteRenderStart;
             Frames = (int)TimecodeExt.divide(time_adj, render_frame_period);
             RenderLength = TimecodeExt.multiply(render_frame_period, Math.Max(0, Frames));
+            // Content shorter than one frame period between two grid points holds no frame.
+            if (Frames <= 0)
+            {
+                m_vegas.ShowError("Attempt to render length of zero");
+                return;
+            }
             if (video_event == null)
             {
                 MediaRenderStart = AbsoluteRenderStart;
@@ -85,10 +92,11 @@ namespace Presto
                 // the same media.
                 MediaRenderStart = VegasUtil.MediaRelativeTime(AbsoluteRenderStart, video_event);
             }
-            // Saved before the try so the finally restores this track's solo and mute on every
-            // exit, including the early returns.
+            // Saved before the try so the finally restores this track's solo and mute, and the
+            // other tracks' solo, on every exit, including the early returns.
             bool track_solo = track.Solo;
             bool track_mute = track.Mute;
+            List<Track> soloed_tracks = new List<Track>();
             try
             {
                 int hash;
@@ -168,6 +176,8 @@ namespace Presto
                     // Solo only the track being rendered
                     foreach (Track t in m_vegas.Project.Tracks)
                     {
+                        if (t.Solo)
+                            soloed_tracks.Add(t);
                         t.Solo = false;
                     }
                     track.Solo = true;
@@ -241,6 +251,8 @@ namespace Presto
             }
             finally
             {
+                foreach (Track t in soloed_tracks)
+                    t.Solo = true;
                 track.Solo = track_solo;
                 track.Mute = track_mute;
             }
@@ -280,8 +292,8 @@ namespace Presto
             return MediaRenderStart + TimecodeExt.multiply(RenderFramePeriod, frame_index);
         }
         /// <summary>
-        /// Removes renders named after the track's first event media, searching the folder that
-        /// media is in. A failed delete is ignored so that one locked file does not stop the rest.
+        /// Removes renders named after the track's first event media, searching the project's
+        /// render folder. A failed delete is ignored so that one locked file does not stop the rest.
         /// </summary>
         public static void DeleteTempFiles(VideoTrack track)
         {
@@ -291,7 +303,9 @@ namespace Presto
             string first_video_media_path = VegasUtil.GetMediaPath(track.Events[0]);
             string file_prefix = m_video_prefix + Util.StringHash(Path.GetFileName(first_video_media_path)).ToString(
                 "X8", CultureInfo.InvariantCulture);
-            string project_temp = Path.GetDirectoryName(first_video_media_path) + @"\";
+            string project_temp = VegasUtil.GetProjectTempFilesFolder(track.Project, "Presto");
+            if (project_temp == null)
+                return;
             string[] matches = Directory.GetFiles(project_temp, file_prefix + "*.mov*");
             foreach (string match_file in matches)
             {

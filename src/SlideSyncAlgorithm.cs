@@ -280,11 +280,12 @@ namespace Presto
 
             foreach (var no_slide in no_slide_regions)
             {
-                // A region 12.4 s after the render start and 2.5 s long marks entries 12, 13 and
-                // 14. Entries outside the array are skipped.
-                int no_slide_start  = (int)(no_slide.Position - m_screen_video.AbsoluteRenderStart).ToSeconds ();
+                // Entries are frames of the render. With a 1 s frame period, a region 12.4 s after
+                // the render start and 2.5 s long marks entries 12, 13 and 14. Entries outside the
+                // array are skipped.
+                int no_slide_start  = (int)(no_slide.Position - m_screen_video.AbsoluteRenderStart).divide (m_screen_video.RenderFramePeriod);
 
-                for (int j = 0; j < (int)Math.Ceiling (no_slide.Length.ToSeconds ()); j++)
+                for (int j = 0; j < (int)Math.Ceiling (no_slide.Length.divide (m_screen_video.RenderFramePeriod)); j++)
                 {
                     int index = no_slide_start + j;
 
@@ -322,6 +323,7 @@ namespace Presto
                     if (index < -1)
                     {
                         SetError ("Slide/screen registration failed: " + FeaturePtsLibErrorMessage[index]);
+                        FeaturePtsDLL.CloseVideoFile ();
                         return false;
                     }
 
@@ -513,8 +515,10 @@ namespace Presto
                 }
 
                 // Each run of equal entries becomes one result keyed by its first frame's time.
-                // The scan reads m_slide_index[Frames], the extra entry, so a run that ends on the
-                // last frame is still closed.
+                // The scan reads m_slide_index[Frames], the extra entry, which differs from every
+                // slide, no-slide and guard value, so the run that ends on the last frame is still
+                // closed.
+                m_slide_index[m_screen_video.Frames] = int.MinValue;
                 int m_last_slide = m_slide_index[0];
                 int m_last_index = 0;
 
@@ -558,6 +562,7 @@ namespace Presto
             catch (Exception ex)
             {
                 SetError (ex.ToString ());
+                return;
             }
 
             // A user cancel reaches here without SetError having run, so failure is raised here as
@@ -749,7 +754,7 @@ namespace Presto
         /// </summary>
         public SlideSyncResults (string data)
         {
-            if (data != null)
+            if (! string.IsNullOrEmpty (data))
             {
                 var str_slides =   data.Split ('|');
 

@@ -128,6 +128,9 @@ namespace Presto {
                             string[] result_parts = md_string.Split(';');
                             foreach (string result in result_parts) {
                                 int comma_index     = result.IndexOf(',');
+                                // Empty data (every record removed) holds no record to parse.
+                                if (comma_index < 0)
+                                    continue;
                                 string time_str     = result.Substring(0, comma_index);
                                 Timecode t  = TimecodeExt.FromSeconds(double.Parse(time_str, System.Globalization.CultureInfo.InvariantCulture));
 
@@ -203,9 +206,9 @@ namespace Presto {
         public void ClearData()
         {
             m_absolute_detections.Clear();
+            m_media_detections.Clear();
 
-            // The media deletions form one undo step. The in-memory absolute set is cleared
-            // outside it.
+            // The media deletions form one undo step. The in-memory sets are cleared outside it.
             using (UndoBlock undo = new UndoBlock("Clear tracking data")) {
                 Media media;
                 foreach (TrackEvent te in SelectedVideoTrack.Events) {
@@ -534,8 +537,10 @@ namespace Presto {
             Util.LogString("  transition time      : " + transition_time);
             Util.LogString("  detection items count: " + m_absolute_detections.Count);
 
-            // The absolute set is replaced with one rebuilt from the media data.
-            MapMediaDataToTrack();
+            // In media format the absolute set is replaced with one rebuilt from the media data;
+            // the legacy format holds its records in the absolute set alone.
+            if (!m_legacy_format)
+                MapMediaDataToTrack();
 
             // Without preservation, every event's keyframes are reset so all of them are
             // regenerated.
@@ -722,8 +727,9 @@ namespace Presto {
                                     vmk.Smoothness = 0.5f;
                                     kept_frame_zero[event_index] = true;
                                 }
-                                next_frame_threshold = 0;
                             }
+                            if (last_event_index != event_index)
+                                next_frame_threshold = 0;
 
                             VideoStream vs = ve.ActiveTake.MediaStream as VideoStream;
 

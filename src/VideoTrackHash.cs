@@ -21,29 +21,29 @@ namespace Presto
             int hash = (int)frame_period.ToMilliseconds() ^ frame_height;
             foreach (VideoEvent video_event in track.Events)
             {
-                hash ^= (int)video_event.Start.ToMilliseconds();
-                hash ^= (int)video_event.ActiveTake.Offset.ToMilliseconds();
+                hash = hash * 31 ^ (int)video_event.Start.ToMilliseconds();
+                hash = hash * 31 ^ (int)video_event.ActiveTake.Offset.ToMilliseconds();
                 Media video_media = video_event.ActiveTake.Media;
                 if (video_media.IsSubclip())
-                    hash ^= (int)((Subclip)video_media).Start.ToMilliseconds();
-                hash ^= (int)video_event.Length.ToMilliseconds();
-                hash ^= (int)(video_event.PlaybackRate * 1000.0);
+                    hash = hash * 31 ^ (int)((Subclip)video_media).Start.ToMilliseconds();
+                hash = hash * 31 ^ (int)video_event.Length.ToMilliseconds();
+                hash = hash * 31 ^ (int)(video_event.PlaybackRate * 1000.0);
                 // Only the file name goes into the hash, so moving the media to another folder
                 // keeps earlier renders valid.
-                hash ^= Util.StringHash(Path.GetFileName(VegasUtil.GetMediaPath(video_event)));
+                hash = hash * 31 ^ Util.StringHash(Path.GetFileName(VegasUtil.GetMediaPath(video_event)));
                 
                 foreach (VideoMotionKeyframe kf in video_event.VideoMotion.Keyframes)
                 {
                     int kfhash = (int)kf.Position.ToMilliseconds() ^
                     (int)kf.Bounds.TopLeft.X ^ (int)kf.Bounds.TopLeft.Y ^ (int)kf.Bounds.BottomRight.X ^ (int)kf.Bounds.BottomRight.Y;
-                    hash ^= kfhash;
+                    hash = hash * 31 ^ kfhash;
                 }
             }
             foreach (TrackMotionKeyframe kf in track.TrackMotion.MotionKeyframes)
             {
                 int kfhash = (int)kf.Position.ToMilliseconds() ^
                     (int)kf.PositionX ^ (int)kf.PositionY ^ (int)kf.Width ^ (int)kf.Height ^ (int)kf.RotationZ;
-                hash ^= kfhash;
+                hash = hash * 31 ^ kfhash;
             }
             
             return hash;
@@ -88,7 +88,7 @@ namespace Presto
             {
                 int kfhash = (int)kf.Position.ToMilliseconds() ^
                 (int)kf.Bounds.TopLeft.X ^ (int)kf.Bounds.TopLeft.Y ^ (int)kf.Bounds.BottomRight.X ^ (int)kf.Bounds.BottomRight.Y;
-                hash ^= kfhash;
+                hash = hash * 31 ^ kfhash;
             }
             // Track motion applies to every event on the track, so it is part of each event's
             // hash.
@@ -96,7 +96,7 @@ namespace Presto
             {
                 int kfhash = (int)kf.Position.ToMilliseconds() ^
                     (int)kf.PositionX ^ (int)kf.PositionY ^ (int)kf.Width ^ (int)kf.Height ^ (int)kf.RotationZ;
-                hash ^= kfhash;
+                hash = hash * 31 ^ kfhash;
             }
 
             return hash;

@@ -25,6 +25,7 @@ namespace Sony.Vegas
         }
 
         public string Name { get; private set; }
+        public Project Project { get { return m_project; } }
         public int Index { get { return m_project != null ? m_project.Tracks.items.IndexOf(this) : m_index; } }
         public int DisplayIndex { get { return Index + 1; } }
         public bool Mute { get; set; }

@@ -96,6 +96,67 @@ namespace Presto.Tests
         }
 
         [Fact]
+        public void MediaData_EmptyDataOfOneMediaLeavesTheOthersLoaded_AndClearedDataIsNotWrittenBack()
+        {
+            Vegas vegas = Host();
+            Media emptied = vegas.Project.MediaPool.AddMedia(Png(TestMedia.NewFolder("logic"), "all_removed"));
+            VideoTrack presenter = AddTrack(vegas.Project, "presenter", 0, 0, 5);
+            Media media = presenter.Events[0].ActiveTake.Media;
+            emptied.CustomData.SetObject(TrackingResults.TrackingDataGuid, "");
+            media.CustomData.SetObject(TrackingResults.TrackingDataGuid, Rec(1, 0.5, 0.5, 0.2, 0.2, 50));
+
+            var results = new TrackingResults(vegas.Project, presenter, "media");
+            Assert.True(results.CheckResultsOK());
+
+            results.ClearData();
+            Assert.Equal("media", results.ToString());
+            Assert.Null(media.CustomData.GetObject(TrackingResults.TrackingDataGuid));
+        }
+
+        static SortedDictionary<Timecode, LayoutItem> OneLayout(Vegas vegas, string label)
+        {
+            return new SortedDictionary<Timecode, LayoutItem> {
+                { new Timecode(0), new LayoutItem(LayoutItem.LayoutEffect.Cut, new LayoutAlgo(vegas).Layouts.First(l => l.Label == label)) } };
+        }
+
+        [Fact]
+        public void PanCrop_LegacyDataMakesKeyframesFromItsOwnRecords()
+        {
+            Vegas vegas = Host();
+            VideoTrack presenter = AddTrack(vegas.Project, "presenter", 0, 0, 5);
+            var results = new TrackingResults(vegas.Project, presenter, "0/" + string.Join(";", Enumerable.Range(0, 5).Select(i => Rec(i, 0.5, 0.5, 0.2, 0.2, 50))));
+
+            Assert.True(results.ApplyPanCrop(PrestoProjectSettings.DefaultPresenterSize, OneLayout(vegas, "LS"), false, new Timecode(1000), false));
+
+            // Cull keeps the first record and the last of a straight line.
+            Assert.Equal(new double[] { 0, 4000 }, ((VideoEvent)presenter.Events[0]).VideoMotion.Keyframes.Select(k => k.Position.ToMilliseconds()));
+        }
+
+        [Fact]
+        public void PanCrop_WithDeletionsPreserved_FindsEachEventsKeyframesBeforeAnyCropIsMade()
+        {
+            // Two events of media of their own, each with a record and a pan-crop keyframe every second.
+            Vegas vegas = Host();
+            VideoTrack presenter = AddTrack(vegas.Project, "presenter", 0, 0, 4);
+            Media second = AddTrack(vegas.Project, "second", 0, 0, 4).Events[0].ActiveTake.Media;
+            presenter.AddVideoEvent(new Timecode(5000), new Timecode(4000)).AddTake(second.GetVideoStreamByIndex(0));
+            foreach (TrackEvent e in presenter.Events)
+            {
+                e.ActiveTake.Media.CustomData.SetObject(TrackingResults.TrackingDataGuid, string.Join(";", Enumerable.Range(0, 4).Select(i => Rec(i, 0.5, 0.5, 0.2, 0.2, 50))));
+                for (int i = 1; i < 4; i++)
+                    ((VideoEvent)e).VideoMotion.Keyframes.Add(new VideoMotionKeyframe(new Timecode(i * 1000)));
+            }
+            var results = new TrackingResults(vegas.Project, presenter, "media");
+
+            // Presenter only: no crop is made, each record with a keyframe is culled, one without is deleted.
+            Assert.True(results.ApplyPanCrop(PrestoProjectSettings.DefaultPresenterSize, OneLayout(vegas, "Presenter"), true, new Timecode(1000), false));
+
+            results.ToString();
+            var states = ((string)second.CustomData.GetObject(TrackingResults.TrackingDataGuid)).Split(';').Select(r => new DetectionInfo(r.Substring(r.IndexOf(',') + 1)).State);
+            Assert.All(states, s => Assert.Equal(DetectionInfo.KeyframeState.Culled, s));
+        }
+
+        [Fact]
         public void Filter_WithoutAnyFace_ReturnsFalse()
         {
             Assert.False(Legacy(new[] { Rec(0, 0, 0, 0, 0, 0), Rec(1, 0, 0, 0, 0, 0) }).Filter(new RectangleF(0, 0, 6, 1)));
@@ -181,6 +242,8 @@ namespace Presto.Tests
             results.Add(new Timecode(5004), new SlideInfo(0, "a.png"));
             Assert.Equal("5.00:0:a.png|9.98:2:b.png|20.00:-1:", results.ToString());
             Assert.Equal("5.00:0:a.png|9.98:2:b.png|20.00:-1:", new SlideSyncResults(results.ToString()).ToString());
+            // A failed sync leaves no results, which are saved as an empty text.
+            Assert.Equal("", new SlideSyncResults(new SlideSyncResults(null).ToString()).ToString());
         }
 
         // ---------- Layout sequence text ----------
@@ -234,6 +297,17 @@ namespace Presto.Tests
             Assert.Equal(expected, a == b);
             Assert.Equal(!expected, a != b);
             Assert.Equal(expected, a.Equals((object)b));
+        }
+
+        [Fact]
+        public void RenderSpecs_ComparedWithNull_OnlyNullIsEqual()
+        {
+            RenderSpecs a = new RenderSpecs(640, 480, 1.0), none = null;
+            Assert.False(a == none);
+            Assert.False(none == a);
+            Assert.True(a != none);
+            Assert.True(none == null);
+            Assert.False(a.Equals(none));
         }
 
         [Fact]
@@ -313,6 +387,35 @@ namespace Presto.Tests
             markers.Add(new MediaMarker(new Timecode(6500), "RF"));      // past the media's 5 s
 
             Assert.Equal("0:Slide:Cut 60.6:RS:Transition 62:LF:Transition 65:Slide:Transition", DefaultSequence(vegas, false, screen, presenter, slides));
+        }
+
+        [Fact]
+        public void DefaultSequence_AMediaMarkerPastATrimmedEventsEndChangesNoLayout()
+        {
+            Vegas vegas = Host();
+            VideoTrack screen = AddTrack(vegas.Project, "screen", 0, 0, 70);
+            VideoTrack slides = AddTrack(vegas.Project, "slides", 0, 0, 70);
+            VideoTrack presenter = AddTrack(vegas.Project, "presenter", 0, 60, 63);   // 3 s of the 5 s still
+            presenter.Events[0].ActiveTake.Media.Markers.Add(new MediaMarker(new Timecode(4000), "LF"));
+
+            Assert.DoesNotContain("LF", DefaultSequence(vegas, false, screen, presenter, slides));
+        }
+
+        // ---------- VideoTrackHash ----------
+
+        [Fact]
+        public void TrackHash_ChangesWhenTwoEventsOfOneMediaSwapTheirOffsets()
+        {
+            Vegas vegas = Host();
+            VideoTrack screen = AddTrack(vegas.Project, "screen", 0, 0, 2, 2, 4);
+            Func<int> hash = () => VideoTrackHash.FullTrackHash(screen, new Timecode(1000), 270);
+            screen.Events[1].ActiveTake.Offset = new Timecode(1000);
+            int before = hash();
+
+            screen.Events[0].ActiveTake.Offset = new Timecode(1000);
+            screen.Events[1].ActiveTake.Offset = new Timecode(0);
+
+            Assert.NotEqual(before, hash());
         }
 
         [Fact]

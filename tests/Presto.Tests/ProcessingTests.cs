@@ -48,6 +48,8 @@ namespace Presto.Tests
             algo.TrackingProgress += (s, e) => raised.Add("progress " + e.Progress);
             algo.TrackingSuccess += (s, e) => raised.Add("success");
             algo.TrackingFailed += (s, e) => raised.Add("failed");
+            // A run that does not end is cancelled, so that it fails its test rather than hangs.
+            algo.TrackingProgress += (s, e) => { if (raised.Count > 500) algo.OnTrackingCancelled(s, e); };
             algo.LoadModel(AppDir + "\\data\\Presto_model_v1_0_2.txt", false);
             algo.ClearTrackingResults(track, track.Events[0].Start, track.Events.Last().End);
             var videos = track.Events.Select(e => new RenderedVideo(vegas, track, 320, algo.TrackingData.TrackingPeriod, "P", (VideoEvent)e)).ToList();
@@ -111,6 +113,32 @@ namespace Presto.Tests
         }
 
         [Fact]
+        public void AfterAnUnconfidentPresenterTheUserMayContinueWithTheNextPresenter()
+        {
+            string dir = TestMedia.NewFolder("nobody");
+            // No face anywhere; presenter markers p1 and p2 split the clip.
+            Vegas vegas = SavedProject(dir, TestMedia.ScreenClip(dir, "nobody", new[] { TestMedia.Slide(dir, "wall", 1) }, 6, 2));
+            vegas.Project.Markers.Add(new Marker(new Timecode(0), "p1"));
+            vegas.Project.Markers.Add(new Marker(new Timecode(3000), "p2"));
+            var raised = new List<string>();
+            TestHost.Dialogs.Clear();
+            TestHost.Answer = f => DialogResult.OK;
+            try
+            {
+                Track(vegas, raised, v => { });
+            }
+            finally
+            {
+                TestHost.Answer = f => DialogResult.Cancel;
+            }
+
+            // Both presenters are learned as far as they go and tracking runs to its end, which finds no face.
+            Assert.Contains("failed", raised);
+            Assert.Contains(TestHost.Dialogs, d => d.Contains("Insufficient tracking results"));
+            Assert.Equal(2, TestHost.Dialogs.Count(d => d.Contains("Presto is not confident that it can reliably track the presenter")));
+        }
+
+        [Fact]
         public void AnUnreadableVideoEndsTrackingThroughTrackingFailed()
         {
             string dir = TestMedia.NewFolder("unreadable");
@@ -123,31 +151,59 @@ namespace Presto.Tests
             Assert.Contains(TestHost.Dialogs, d => d.Contains("Unable to open video file"));
         }
 
+        /// <summary>
+        /// Slide sync as stages 1, 3, 4 and 5 of processing run it: the screen track (showing each of `shown`
+        /// for 5 s) rendered, the slides prepared and registered, then synced. Raised events are noted in `raised`.
+        /// </summary>
+        static SlideSyncAlgo Synced(string dir, string[] slides, string[] shown, List<string> raised, out VideoTrack screen_track, out RenderedVideo screen)
+        {
+            Vegas vegas = SavedProject(dir, TestMedia.ScreenClip(dir, "screen", shown, 5, 2));
+            foreach (string slide in slides)
+                vegas.Project.MediaPool.AddMedia(slide);
+            screen_track = (VideoTrack)vegas.Project.Tracks[0];
+            var sync = new SlideSyncAlgo(vegas);
+            sync.SlideSyncProgress += (s, e) => { };
+            sync.SlideSyncSuccess += (s, e) => raised.Add("success");
+            sync.SlideSyncFailure += (s, e) => raised.Add("failed");
+
+            screen = new RenderedVideo(vegas, screen_track, 270, sync.SlideSamplePeriod, "s", null);
+            var paths = slides.ToList();
+            sync.PrepareSlides(paths, 270, 0, 10);
+            Assert.True(sync.AutoRegister(screen, new ReadOnlyCollection<string>(paths), 10, 10));
+            sync.SlideSync(screen_track, 20, 80);
+            return sync;
+        }
+
         [Fact]
         public void SlideSyncNamesEachSlideFromWhenItAppears()
         {
             string dir = TestMedia.NewFolder("slides");
             string[] slides = { TestMedia.Slide(dir, "intro", 1), TestMedia.Slide(dir, "method", 2), TestMedia.Slide(dir, "results", 3) };
-            Vegas vegas = SavedProject(dir, TestMedia.ScreenClip(dir, "screen", slides, 5, 2));
-            foreach (string slide in slides)
-                vegas.Project.MediaPool.AddMedia(slide);
-            var screen_track = (VideoTrack)vegas.Project.Tracks[0];
-            var sync = new SlideSyncAlgo(vegas);
             var raised = new List<string>();
-            sync.SlideSyncProgress += (s, e) => { };
-            sync.SlideSyncSuccess += (s, e) => raised.Add("success");
-            sync.SlideSyncFailure += (s, e) => raised.Add("failed");
-
-            var screen = new RenderedVideo(vegas, screen_track, 270, sync.SlideSamplePeriod, "s", null);
-            var paths = slides.ToList();
-            sync.PrepareSlides(paths, 270, 0, 10);
-            Assert.True(sync.AutoRegister(screen, new ReadOnlyCollection<string>(paths), 10, 10));
-            sync.SlideSync(screen_track, 20, 80);
+            SlideSyncAlgo sync = Synced(dir, slides, slides, raised, out _, out _);
 
             Assert.Equal(new[] { "success" }, raised);
             // Each run starts half a frame before its first frame; the closing entry is the render end.
             Assert.Equal("0.00:0:intro.png|4.50:1:method.png|9.50:2:results.png|15.00:-1:", sync.GetSlideSyncDataString());
             Assert.True(File.Exists(sync.RegistrationImagePath));
+        }
+
+        [Fact]
+        public void SlideSyncEndsWithTheRunOfUnmatchedFrames_AndAFailedSyncFailsOnce()
+        {
+            string dir = TestMedia.NewFolder("slides");
+            string[] slides = { TestMedia.Slide(dir, "intro", 1), TestMedia.Slide(dir, "method", 2) };
+            var raised = new List<string>();
+            // The screen ends with a slide that is not in the list.
+            SlideSyncAlgo sync = Synced(dir, slides, slides.Concat(new[] { TestMedia.Slide(dir, "other", 3) }).ToArray(), raised,
+                                        out VideoTrack screen_track, out RenderedVideo screen);
+            Assert.Equal("0.00:0:intro.png|4.50:1:method.png|9.50:-1:|15.00:-1:", sync.GetSlideSyncDataString());
+
+            File.WriteAllText(screen.RenderedMediaPath, "not a video");
+            TestHost.Dialogs.Clear();
+            sync.SlideSync(screen_track, 20, 80);
+            Assert.Equal(new[] { "success", "failed" }, raised);
+            Assert.Contains(TestHost.Dialogs, d => d.Contains("Unable to open video file"));
         }
 
         [Fact]
