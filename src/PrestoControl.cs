@@ -38,12 +38,13 @@ namespace Presto
             {
                 throw new RegKeyMissingException();
             }
-            String app_dir = key.GetValue("AppDir").ToString() + "\\";
+            String app_dir = key.GetValue("AppDir")?.ToString();
+            key.Close();
             if (app_dir == null)
             {
                 throw new RegKeyMissingException();
             }
-            key.Close();
+            app_dir += "\\";
 
             // Start AppCast check
             WebClient client = new WebClient();
@@ -126,6 +127,8 @@ namespace Presto
 
         private void OnClose(object sender, EventArgs e)
         {
+            m_vegas.ProjectClosed -= new EventHandler(OnProjectClose);
+            m_vegas.ProjectOpened -= new EventHandler(OnProjectOpen);
             m_wizard.Dispose();
         }
         #endregion
@@ -229,15 +232,15 @@ namespace Presto
 
         private void OnProjectClose(object sender, EventArgs e)
         {
-            // File.Delete does not throw for a file that no longer exists. It does throw for a
-            // file that is still in use.
+            // File.Delete does not throw for a file that no longer exists. A file that is still in
+            // use is left, so that it does not stop the rest.
             foreach (string path in m_slide_sync_algo.TempFiles)
             {
-                File.Delete(path);
+                try { File.Delete(path); } catch (Exception) { }
             }
             foreach (string path in m_face_track_algo.TempFiles)
             {
-                File.Delete(path);
+                try { File.Delete(path); } catch (Exception) { }
             }
         }
 
@@ -430,11 +433,11 @@ namespace Presto
             {
                 error = "No tracks to process";
             }
-            else if (track_presenter && presenter_track.Events.Count == 0)
+            else if (presenter_track.Events.Count == 0)
             {
                 error = "There are no video events on the presenter track";
             }
-            else if (sync_slides && screen_track.Events.Count == 0)
+            else if (screen_track.Events.Count == 0)
             {
                 error = "There are no video events on the screen track";
             }

@@ -788,7 +788,8 @@ namespace Presto
                 {
                     TransitionSubSelectionBox.Items.Add(preset.Name);
                 }
-                TransitionSubSelectionBox.SelectedIndex = 0;  // Default
+                if (TransitionSubSelectionBox.Items.Count > 0)
+                    TransitionSubSelectionBox.SelectedIndex = 0;  // Default
             }
 
             // Activate subselection box

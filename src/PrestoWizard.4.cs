@@ -46,7 +46,9 @@ namespace Presto
 
             RefreshLayoutSequenceView();
             SlideLayoutChanged(this, null);
-            // This reselects the row at the old index, not the moved item's new row.
+            // This reselects the row at the old index, not the moved item's new row; the last row
+            // when the move dropped an item and the old index is past the end.
+            index = Math.Min(index, LayoutSequenceView.Items.Count - 1);
             LayoutSequenceView.Items[index].Selected = true;
             LayoutSequenceView.Items[index].EnsureVisible();
         }
@@ -225,8 +227,8 @@ namespace Presto
         {
             Util.LogControlClick(LogoPictureBox);
 
-            AboutBox box = new AboutBox();
-            box.ShowDialog();
+            using (AboutBox box = new AboutBox())
+                box.ShowDialog();
         }
 
         private void PreviousLayoutButton_Click(object sender, EventArgs e)
@@ -431,8 +433,8 @@ namespace Presto
                         errorMessage = "Render failed with status: " + rs;
 
                     if (rs == RenderStatus.Complete) {
-                        RenderCompletionForm rcf = new RenderCompletionForm(sfd.FileName);
-                        rcf.ShowDialog();
+                        using (RenderCompletionForm rcf = new RenderCompletionForm(sfd.FileName))
+                            rcf.ShowDialog();
                     }
                 }
             }
@@ -521,6 +523,14 @@ namespace Presto
         {
             if (disposing && (components != null)) {
                 components.Dispose();
+            }
+            // The host outlives the panel: its events no longer reach the disposed wizard.
+            if (disposing && m_vegas != null) {
+                m_vegas.ProjectClosed -= new EventHandler(OnProjectClose);
+                m_vegas.TrackCountChanged -= new EventHandler(OnTracksChanged);
+                m_vegas.TrackEventCountChanged -= new EventHandler(OnTrackEventCountChanged);
+                m_vegas.MediaPoolChanged -= new EventHandler(OnMediaPoolChanged);
+                m_vegas.MarkersChanged -= new EventHandler(OnMarkersChanged);
             }
             base.Dispose(disposing);
         }

@@ -169,8 +169,9 @@ namespace Presto
 				}
 				else
 				{
-					// Also needs TransitionSubSelectionBox to have a selection; an index of -1
-					// would throw.
+					// A plugin without presets leaves TransitionSubSelectionBox with no selection.
+					if (TransitionSubSelectionBox.SelectedIndex < 0)
+						return null;
 					return m_transition_list[TransitionComboBox.SelectedIndex - 1].Presets[TransitionSubSelectionBox.SelectedIndex];
 				}
 			}
@@ -482,7 +483,7 @@ namespace Presto
 					}
 					else
 					{
-						ProcessButton.Enabled = true;
+						ProcessButton.Enabled = false;
 						StageInfoLabel.Text = "Please save your project before proceeding";
 
 						// The null check starts the save-poll timer only once, and only after the

@@ -26,6 +26,7 @@ namespace Sony.Vegas
                 new PlugInNode("Standard", new[] {
                     new PlugInNode("Cross Fade", new PlugInNode[0], "Default", "Smooth", "Sharp"),
                     new PlugInNode("Dissolve", new PlugInNode[0], "Default", "Additive", "Random"),
+                    new PlugInNode("Flash", new PlugInNode[0]),
                     new PlugInNode("Push", new PlugInNode[0], "Push Left", "Push Right", "Push Up") }) });
         }
 

@@ -145,6 +145,11 @@ namespace Presto.Tests
 
             Reapplied(() => Click("ResetLayoutButton"));
             Assert.Equal("0,1,Slide;2000,0,LS", Sequence());
+            // The last item moved onto the item at the cursor takes its place.
+            SelectRows(2);
+            vegas.Transport.CursorPosition = S(0);
+            Reapplied(() => Click("MoveToCursorButton"));
+            Assert.Equal("0,0,LS", Sequence());
             Reapplied(() => Click("RefreshLayoutButton"));
             Assert.Empty(TestHost.Dialogs);
             vegas.DockForm.Close();
@@ -224,6 +229,9 @@ namespace Presto.Tests
             ComboBox transition = Get<ComboBox>("TransitionComboBox");
             Reapplied(() => transition.SelectedIndex = transition.Items.IndexOf("Dissolve"));
             Assert.All(w.SlideTrack.Events, e => Assert.Equal("Dissolve", e.FadeIn.Transition.PlugIn.Name));
+            // A transition without presets: the slides keep the standard cross fade.
+            Reapplied(() => transition.SelectedIndex = transition.Items.IndexOf("Flash"));
+            Assert.All(w.SlideTrack.Events, e => Assert.Null(e.FadeIn.Transition));
             Assert.Empty(TestHost.Dialogs);
             vegas.DockForm.Close();
         }

@@ -114,17 +114,19 @@ namespace Presto.Tests
         [InlineData("untitled", "Please save the project first.")]
         [InlineData("no tracks", "No tracks to process")]
         [InlineData("no events", "There are no video events on the presenter track")]
+        [InlineData("no events, tracking and sync off", "There are no video events on the presenter track")]
         [InlineData("no slides", "No slide files (images) were found in the project resources")]
         public void ProcessingRefusesWhatItCannotProcess(string setup, string error)
         {
             PrestoWizard wizard = Start(setup != "untitled", setup == "no slides", false);
-            if (setup == "no events")
+            if (setup.StartsWith("no events"))
             {
                 // Two empty video tracks chosen as presenter and screen in the track boxes.
                 vegas.Project.Tracks.Add(new VideoTrack(0, "Camera"));
                 vegas.Project.Tracks.Add(new VideoTrack(1, "Desktop"));
                 TestHost.Field<ComboBox>(wizard, "PresenterTrackBox").SelectedIndex = 1;
                 TestHost.Field<ComboBox>(wizard, "ScreenTrackBox").SelectedIndex = 2;
+                wizard.TrackPresenterCheckBox.Checked = wizard.SlideSyncCheckBox.Checked = setup == "no events";
             }
             int tracks = vegas.Project.Tracks.Count;
 

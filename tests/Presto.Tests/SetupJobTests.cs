@@ -223,6 +223,9 @@ namespace Presto.Tests
             Assert.Equal(faces, media());
             Assert.NotNull(TestHost.Field<FaceTrackingAlgo>(control, "m_face_track_algo").TrackingData);
             m_vegas.DockForm.Close();
+            // The closed panel no longer follows the host's projects.
+            foreach (string name in new[] { "ProjectOpened", "ProjectClosed", "TrackCountChanged", "TrackEventCountChanged", "MediaPoolChanged", "MarkersChanged" })
+                Assert.True(TestHost.Field<EventHandler>(m_vegas, name) == null, name);
         }
 
         PrestoProjectSettings Settings()
