@@ -153,15 +153,15 @@ namespace Presto
         }
 
 
-        private EventHandler at;
+        private EventHandler m_reset_layout;
         /// <summary>
         /// Subscribers are kept in a separate delegate field, which the button handler raises with
         /// a null argument.
         /// </summary>
         public event EventHandler ResetLayout
         {
-            add { at += value; }
-            remove { at -= value; }
+            add { m_reset_layout += value; }
+            remove { m_reset_layout -= value; }
         }
 
         private void ResetLayoutButton_Click(object sender, EventArgs e)
@@ -169,7 +169,7 @@ namespace Presto
             Util.LogButtonPress(ResetLayoutButton);
 
             // The handlers run before the view is rebuilt, so the view shows the reset sequence.
-            at(this, null);
+            m_reset_layout(this, null);
             RefreshLayoutSequenceView();
             SlideLayoutChanged(this, null);
         }
@@ -501,22 +501,22 @@ namespace Presto
         }
 
 
-        private EventHandler au;
+        private EventHandler m_save_model;
         /// <summary>
         /// Like ResetLayout, this stores subscribers in its own delegate field, and the save button
         /// raises it with a null argument.
         /// </summary>
         public event EventHandler SaveModel
         {
-            add { au += value; }
-            remove { au -= value; }
+            add { m_save_model += value; }
+            remove { m_save_model -= value; }
         }
 
         private void SaveModelButton_Click(object sender, EventArgs e)
         {
             Util.LogButtonPress(SaveModelButton);
 
-            au(this, null);
+            m_save_model(this, null);
         }
 
         protected override void Dispose(bool disposing)

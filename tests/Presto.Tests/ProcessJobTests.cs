@@ -190,7 +190,7 @@ namespace Presto.Tests
             Assert.False(wizard.Debugging());
             string model = Path.Combine(dir, "face.sound.mov_Presto_model.txt");
 
-            TestHost.Raise(wizard, "au", EventArgs.Empty);
+            TestHost.Raise(wizard, "m_save_model", EventArgs.Empty);
 
             Assert.Contains(TestHost.Dialogs, d => d.Contains("Model saved to: " + model));
             Assert.True(new FileInfo(model).Length > 0);
