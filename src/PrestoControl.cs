@@ -321,10 +321,10 @@ namespace Presto
                         m_layout_algo.RemoveMaskTrack(mask_track);
                     }
 
-                    Envelope e1 = m_wizard.PresenterVideoTrack.Envelopes.FindByType(EnvelopeType.VideoPanCrop);
-                    if (e1 != null)
+                    Envelope pan_crop_envelope = m_wizard.PresenterVideoTrack.Envelopes.FindByType(EnvelopeType.VideoPanCrop);
+                    if (pan_crop_envelope != null)
                     {
-                        m_wizard.PresenterVideoTrack.Envelopes.Remove(e1);
+                        m_wizard.PresenterVideoTrack.Envelopes.Remove(pan_crop_envelope);
                     }
 
                     // A null results string makes the next OnProcessPresentation track the
@@ -457,8 +457,8 @@ namespace Presto
                 return;
             }
 
-            int remove_mark_count = 270;
-            int temp_suffix_count = 320;
+            int screen_frame_height = 270;
+            int presenter_frame_height = 320;
 
             // Save off the loop region so that we can restore it at the end
             Timecode loop_start = m_vegas.Transport.LoopRegionStart;
@@ -534,7 +534,7 @@ namespace Presto
                             {
                                 // One rendered video per presenter event. The first failed render
                                 // stops the loop and cancels the run.
-                                video = new RenderedVideo(m_vegas, presenter_track, temp_suffix_count, m_face_track_algo.TrackingData.TrackingPeriod, "P", video_event);
+                                video = new RenderedVideo(m_vegas, presenter_track, presenter_frame_height, m_face_track_algo.TrackingData.TrackingPeriod, "P", video_event);
                                 if (!video.RenderSuccess)
                                 {
                                     m_cancelled = true;
@@ -566,7 +566,7 @@ namespace Presto
 
                             m_vegas.Transport.LoopRegionStart = strack_start;
                             m_vegas.Transport.LoopRegionLength = strack_end - strack_start;
-                            screen_video = new RenderedVideo(m_vegas, screen_track, remove_mark_count, m_slide_sync_algo.SlideSamplePeriod, "s", null);
+                            screen_video = new RenderedVideo(m_vegas, screen_track, screen_frame_height, m_slide_sync_algo.SlideSamplePeriod, "s", null);
                             if (!screen_video.RenderSuccess)
                             {
                                 m_cancelled = true;
@@ -620,9 +620,9 @@ namespace Presto
                     {
                         NextStage("Prepare slides");
 
-                        // The same remove_mark_count value is passed here and to the screen render
+                        // The same screen_frame_height value is passed here and to the screen render
                         // in stage 1.
-                        m_slide_sync_algo.PrepareSlides(slide_paths, remove_mark_count, m_progress, stage_progress[m_stage]);
+                        m_slide_sync_algo.PrepareSlides(slide_paths, screen_frame_height, m_progress, stage_progress[m_stage]);
                     }
 
                     m_progress += stage_progress[m_stage++];
