@@ -304,7 +304,7 @@ namespace Presto
             ManageBackNextButtons();
 
             // On the presentation tab, make sure we display the presenter image, ...
-            if (WizardTabs.SelectedIndex == 3)
+            if (WizardTabs.SelectedIndex == (int)WTID.DEFAULTS)
             {
                 RefreshPresenterImage();
 
@@ -544,7 +544,7 @@ namespace Presto
         private void RemoveSlideFilesButton_Click(object sender, EventArgs e)
         {
             Util.LogButtonPress(RemoveSlideFilesButton);
-            List<string> used_filenames = new List<String>();
+            List<string> removable_filenames = new List<String>();
             Boolean allow_remove = true;
             foreach (ListViewItem item in SlideListView.Items)
             {
@@ -559,7 +559,7 @@ namespace Presto
                     }
                     else
                     {
-                        used_filenames.Add(filename);
+                        removable_filenames.Add(filename);
                     }
                 }
             }
@@ -574,7 +574,7 @@ namespace Presto
             // Remove the checked items (even if 0).
             using (UndoBlock undo = new UndoBlock("Remove Slides"))
             { 
-                foreach (String filename in used_filenames)
+                foreach (String filename in removable_filenames)
                 {
                     // Need to find out what slide is really at this path
                     string path = SlidePaths.FirstOrDefault(p => Path.GetFileName(p) == filename);
@@ -793,8 +793,7 @@ namespace Presto
             }
 
             // Activate subselection box
-            Boolean ndx_ne_0 = (TransitionComboBox.SelectedIndex != 0);
-            EffectPresetLabel.Enabled = ndx_ne_0;
+            EffectPresetLabel.Enabled = (TransitionComboBox.SelectedIndex != 0);
             TransitionSubSelectionBox.Enabled = false;  // We're keeping it disabled for now
                                                         // because we don't have a list of
                                                         // reasonable total path defaults,
@@ -919,14 +918,14 @@ namespace Presto
 
                 // When animating a resize, this value should stay constant
 
-                float temp_ht = m_size_aspect * m_size_height; // height of presenter area in viewport
+                float presenter_width = m_size_aspect * m_size_height; // width of presenter area in viewport
 
                 // When the viewport gets taller, the presenter becomes relatively smaller, and the presenter area's
                 // width gets smaller (to keep the aspect ratio of the presenter intact)
                 m_size_aspect = (float)PresenterImagePanel.Width / (PresenterImagePanel.Height + diff);
 
-                // Relative height of the presenter area should remain constant while resizing
-                m_size_height = temp_ht / m_size_aspect;
+                // Relative width of the presenter area should remain constant while resizing
+                m_size_height = presenter_width / m_size_aspect;
 
                 // Update the presenter image based on the new PresenterSize settings
                 RefreshPresenterImage();

@@ -188,7 +188,7 @@ namespace Presto
                 Timecode key = LayoutSequence.ElementAt(index).Key;
                 // Layouts are compared by reference, so only a different template object from
                 // m_layouts counts as a change.
-                if ((object)LayoutSequence[key].Layout != (object)layout) {
+                if (LayoutSequence[key].Layout != layout) {
                     changed = true;
                     LayoutSequence[key].Layout = layout;
                 }

@@ -515,10 +515,9 @@ namespace Presto
             PresenterImagePanel.Height = (int) (PresenterImagePanel.Width/m_size_aspect);
             PresenterImagePanel.Top = oldbottom - PresenterImagePanel.Height;
 
-            const int templateFaceHeight = 82;
             // Scales the face picture from its 82-pixel template face height to the panel height
             // times ppi.
-            double scale = ppi*PresenterImagePanel.Height/templateFaceHeight;
+            double scale = ppi*PresenterImagePanel.Height/m_face_diameter;
             PresenterSizePicture.Width = (int) (PresenterSizePicture.Image.Size.Width*scale);
             PresenterSizePicture.Height = (int) (PresenterSizePicture.Image.Size.Height*scale);
             PresenterSizePicture.Left = (int) (
@@ -535,7 +534,7 @@ namespace Presto
 
         private void RefreshLayoutSequenceView()
         {
-            var new_new_items = new List<ListViewItem>();
+            var new_items = new List<ListViewItem>();
 
             foreach (var item in LayoutSequence)
             {
@@ -554,16 +553,16 @@ namespace Presto
                 string[] row = {cursor_time, item.Value.Layout.Description, item.Value.Effect.ToString()};
                 var element = new ListViewItem(row);
 
-                new_new_items.Add(element);
+                new_items.Add(element);
             }
 
             // determine whether the items have changed
             // use a direct compare of row counts and column values instead of a full array compare, for performance
-            bool items_changed = new_new_items.Count != LayoutSequenceView.Items.Count;
+            bool items_changed = new_items.Count != LayoutSequenceView.Items.Count;
 
-            for (int i = 0; i < new_new_items.Count && !items_changed; i++)
+            for (int i = 0; i < new_items.Count && !items_changed; i++)
             {
-                var new_item = new_new_items[i];
+                var new_item = new_items[i];
                 var old_item = LayoutSequenceView.Items[i];
 
                 items_changed |= !new_item.SubItems[0].Text.Equals(old_item.SubItems[0].Text) ||
@@ -576,7 +575,7 @@ namespace Presto
                 Util.LogString("Layout sequence changed");
 
                 LayoutSequenceView.Items.Clear();                                
-                foreach (var item in new_new_items)
+                foreach (var item in new_items)
                 {
                     var row = "";
                     for (int i = 0; i < 3; i++)
@@ -873,7 +872,7 @@ namespace Presto
             m_pluraleyes_running = false;
 
             // Opens on tab 3 unless fewer tabs are valid.
-            WizardTabs.SelectedIndex = Math.Min(3, m_valid_tab_range);
+            WizardTabs.SelectedIndex = Math.Min((int)WTID.DEFAULTS, m_valid_tab_range);
         }
 
         private void OnProjectClose(object sender, EventArgs e)
