@@ -284,17 +284,17 @@ namespace Presto
             // size.
             if (track.TrackMotion.MotionKeyframes.Count > 0)
             {
-                TrackMotionKeyframe x = track.TrackMotion.MotionKeyframes[0];
+                TrackMotionKeyframe keyframe = track.TrackMotion.MotionKeyframes[0];
 
                 int width = m_vegas.Project.Video.Width;
                 int height = m_vegas.Project.Video.Height;
 
-                if (x.PositionX != 0 || x.PositionY != 0 || x.Width != width || x.Height != height)
+                if (keyframe.PositionX != 0 || keyframe.PositionY != 0 || keyframe.Width != width || keyframe.Height != height)
                 {   
-                    x.PositionX = 0;
-                    x.PositionY = 0;
-                    x.Width = width;
-                    x.Height = height;
+                    keyframe.PositionX = 0;
+                    keyframe.PositionY = 0;
+                    keyframe.Width = width;
+                    keyframe.Height = height;
                 }
             }
 
@@ -423,8 +423,8 @@ namespace Presto
                 FaceDetectDLL.SetDetectionParams(m_roi.X, m_roi.Y, m_roi.Width, m_roi.Height, (m_show_debug_overlay ? 3 : 1));
             }
 
-            FindPresenterMarkers(Enumerable.First(TrackingData.SelectedVideoTrack.Events).Start,
-                                    Enumerable.Last(TrackingData.SelectedVideoTrack.Events).End);
+            FindPresenterMarkers(TrackingData.SelectedVideoTrack.Events.First().Start,
+                                    TrackingData.SelectedVideoTrack.Events.Last().End);
 
             // FindPresenterMarkers reports failure through TrackingFail, which sets the error
             // state. Returning here keeps learning from starting on an incomplete presenter list.
@@ -458,9 +458,9 @@ namespace Presto
         {
             // Only regions labelled exactly "no tracking" (case-sensitive) count. In these regions
             // frames advance but no detection runs and nothing is stored.
-            IEnumerable<Sony.Vegas.Region> x = m_vegas.Project.Regions.Where(r => r.Label == "no tracking");
+            IEnumerable<Sony.Vegas.Region> regions = m_vegas.Project.Regions.Where(r => r.Label == "no tracking");
             List<TimeInterval> list = new List<TimeInterval>();
-            foreach (Sony.Vegas.Region r in x)
+            foreach (Sony.Vegas.Region r in regions)
             {
                 list.Add(new TimeInterval(r.Position, r.End));
             }
@@ -510,7 +510,7 @@ namespace Presto
             foreach (string label in m_presenter_labels)
             {
                 Timecode interval_start = Timecode.FromNanos(0);
-                Timecode interval_end = Timecode.FromNanos(0); ;
+                Timecode interval_end = Timecode.FromNanos(0);
                 RenderedVideo interval_video = null;
 
                 for (int i = 0; i < m_presenter_markers.Count; ++i)
@@ -761,10 +761,10 @@ namespace Presto
                         {
                             double current_time_ms = m_current_video.GetAbsoluteFrameTime(m_frame).ToMilliseconds();
 
-                            Marker m_v = m_presenter_markers.LastOrDefault(m => m.Position.ToMilliseconds() <= current_time_ms);
-                            if (m_v != null)
+                            Marker last_marker = m_presenter_markers.LastOrDefault(m => m.Position.ToMilliseconds() <= current_time_ms);
+                            if (last_marker != null)
                             {
-                                int model_id = m_presenter_labels.IndexOf(m_v.Label);
+                                int model_id = m_presenter_labels.IndexOf(last_marker.Label);
                                 if (model_id != m_current_presenter_id)
                                 {
                                     SetModelId(model_id);
