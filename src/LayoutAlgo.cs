@@ -521,9 +521,6 @@ namespace Presto
                 VegasUtil.ClearTrackMotion(slide_track.TrackMotion, full_size);
             
             VegasUtil.ClearTrackMotion(presenter_track.TrackMotion, full_size);
-            // Keys are read for the previous layout before any new entries are added. A new entry
-            // at or before e.Start would otherwise be picked up by LastOrDefault and restored in
-            // place of the real layout.
             if (mask_track != null)
                 VegasUtil.ClearTrackMotion(mask_track.ParentTrackMotion, new Size((int) Math.Round(presenter_size.Height / m_vegas.Project.Video.PixelAspectRatio), presenter_size.Height));
             
@@ -541,25 +538,24 @@ namespace Presto
                       
             //Make sure all tracks have the same length - "Last event" may be either the presenter or slides track
             
-            var end1 = (presenter_track.Events.Last().End);
+            var tracks_end = (presenter_track.Events.Last().End);
             Timecode slides_end;
             
-            // slide_track is dereferenced here and at 451 without a null check, so ApplyLayout
-            // needs a non-null slide track.
+            // slide_track is dereferenced here and in PrepareEnvelope above without a null check,
+            // so ApplyLayout needs a non-null slide track.
             if (slide_track.Events.Count > 0)
             {
                 slides_end = slide_track.Events.Last().End;
-                end1 = presenter_track.Events.Last().End > slides_end ? presenter_track.Events.Last().End : slides_end;
+                tracks_end = presenter_track.Events.Last().End > slides_end ? presenter_track.Events.Last().End : slides_end;
             }
             else
-                end1 = presenter_track.Events.Last().End;
+                tracks_end = presenter_track.Events.Last().End;
             
             
             Timecode start;
             if (sequence.Count > 0)
             {
-                var layout_first = sequence.First();
-                start = layout_first.Key;
+                start = sequence.First().Key;
             }
             else
                 start = TimecodeExt.TimeZero;
@@ -624,10 +620,10 @@ namespace Presto
                     next_time = next_layout.Key;
                 } else
                 {
-                    next_time = end1;
+                    next_time = tracks_end;
                 }
                 
-                Timecode padde = TimecodeExt.TimeZero;
+                Timecode mask_padding = TimecodeExt.TimeZero;
                 
                 // Background image should be same length as event, due to cross fade
                 if (mask_track != null)
@@ -645,17 +641,17 @@ namespace Presto
                         if (curr_l == Layout.ElementsType.PresenterAndSlides && next_l == Layout.ElementsType.PresenterOnly)
                         {
                             next_time = next_time - next_length;
-                            padde = next_half_length;
+                            mask_padding = next_half_length;
                         } 
                         else if (curr_l == Layout.ElementsType.SlidesOnly && next_l == Layout.ElementsType.PresenterAndSlides)
                             next_time = next_time - next_half_length;
                         else if (curr_l == Layout.ElementsType.PresenterOnly && next_l == Layout.ElementsType.PresenterAndSlides)
                         {
                             next_time = next_time - next_half_length;
-                            padde = next_half_length;
+                            mask_padding = next_half_length;
                         }
                     }
-                    VideoEvent background_event = mask_track.AddVideoEvent(start_time, next_time - start_time + padde);
+                    VideoEvent background_event = mask_track.AddVideoEvent(start_time, next_time - start_time + mask_padding);
                     
                     if (kvp.Value.Layout.Elements == Layout.ElementsType.PresenterOnly || kvp.Value.Layout.Elements == Layout.ElementsType.SlidesOnly)
                         background_event.AddTake(fullscreen_mask);
@@ -745,7 +741,7 @@ namespace Presto
                 }
                 
                 prev_layout = kvp.Value.Layout;
-                // The next mask event starts at the adjusted, unpadded end of this one, so padde
+                // The next mask event starts at the adjusted, unpadded end of this one, so mask_padding
                 // is exactly the overlap.
                 start = next_time;
                 idx++;
