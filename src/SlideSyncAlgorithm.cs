@@ -138,7 +138,7 @@ namespace Presto
             // On error, ask user what to do about the slide; ignored slides are collected
             // here and removed from the list afterwards.
             //
-            var list_copy = new List<string> ();
+            var ignored_slides = new List<string> ();
 
             for (int i = 0; i < slide_list.Count && ! m_sync_cancelled; i++)
             {
@@ -176,7 +176,7 @@ namespace Presto
                         }
                         else if (choice == DialogResult.Ignore)
                         {
-                            list_copy.Add (slide_file);
+                            ignored_slides.Add (slide_file);
                             break;
                         }
                     }
@@ -194,7 +194,7 @@ namespace Presto
 
             // Removal waits until after the loop so the indexes used above do not shift. It
             // changes the caller's list.
-            foreach (var file in list_copy)
+            foreach (var file in ignored_slides)
                 slide_list.Remove (file);
         }
 
@@ -297,7 +297,7 @@ namespace Presto
             // Samples every fourth frame from frame 4, so frame 0 is never tried here.
             int step        = 4;
             int last_index  = -1;
-            int last_printed_index  = -1;
+            int last_counted_index  = -1;
             int distinct_slides_found = 0;
             // Stops after three distinct hits, or fewer when there are fewer slides.
             int max_slides_expected = Math.Min (3, m_slide_files.Count);
@@ -335,9 +335,9 @@ namespace Presto
 
                         // Counts changes between consecutive hits, not unique slides: A, B, A
                         // counts three.
-                        if (last_index != last_printed_index)
+                        if (last_index != last_counted_index)
                         {
-                            last_printed_index = last_index;
+                            last_counted_index = last_index;
                             distinct_slides_found++;
                         }
                     }
@@ -519,14 +519,14 @@ namespace Presto
                 // slide, no-slide and guard value, so the run that ends on the last frame is still
                 // closed.
                 m_slide_index[m_screen_video.Frames] = int.MinValue;
-                int m_last_slide = m_slide_index[0];
-                int m_last_index = 0;
+                int run_slide = m_slide_index[0];
+                int run_start = 0;
 
                 for (int x = 1; x <= m_screen_video.Frames && ! m_sync_cancelled; x++)
                 {
-                    if (m_slide_index [x] != m_last_slide)
+                    if (m_slide_index [x] != run_slide)
                     {
-                        Timecode time = m_screen_video.GetAbsoluteFrameTime (m_last_index);
+                        Timecode time = m_screen_video.GetAbsoluteFrameTime (run_start);
 
                         // Starts the entry half a frame early, only while that stays above zero;
                         // at 30 fps a run at 10.000 s is stored at about 9.983 s. It is then
@@ -540,17 +540,17 @@ namespace Presto
                         string slide_name = "";
 
                         // No-slide (-1) and guard (-2) runs are stored with an empty file name.
-                        if (m_last_slide >= 0)
+                        if (run_slide >= 0)
                         {
-                            var media = m_vegas.Project.MediaPool.Find (m_slide_files[m_last_slide]);
+                            var media = m_vegas.Project.MediaPool.Find (m_slide_files[run_slide]);
 
                             slide_name = Path.GetFileName (media.FilePath);
                         }
 
-                        SlideSyncData.Add (time, new SlideInfo (m_last_slide, slide_name));
+                        SlideSyncData.Add (time, new SlideInfo (run_slide, slide_name));
 
-                        m_last_index = x;
-                        m_last_slide = m_slide_index[x];
+                        run_start = x;
+                        run_slide = m_slide_index[x];
                     }
                 }
 
@@ -613,7 +613,7 @@ namespace Presto
             if (slide_track == null)
                 return;
 
-            Timecode transition_time_2 = transition_time.divide (2.0);
+            Timecode half_transition_time = transition_time.divide (2.0);
 
             RemoveSlideMarkers (project);
 
@@ -642,12 +642,12 @@ namespace Presto
                         // overlap or leave a gap of at most half the transition.
                         Timecode gap_between_slides = prev_slide_end - this_slide_start;
 
-                        if (prev_index >= 0 && gap_between_slides >= TimecodeExt.TimeZero - transition_time_2)
+                        if (prev_index >= 0 && gap_between_slides >= TimecodeExt.TimeZero - half_transition_time)
                         {
                             // Leaves an overlap of exactly transition_time. With a 1 s transition,
                             // 3 s of overlap gives trim 1 s. Two slides that just touch give trim
                             // -0.5 s, so each is extended by 0.5 s.
-                            Timecode trim   = gap_between_slides.divide (2.0) - transition_time_2;
+                            Timecode trim   = gap_between_slides.divide (2.0) - half_transition_time;
 
                             prev_slide.End = prev_slide_end - trim;
 
@@ -661,11 +661,11 @@ namespace Presto
                         }
                     }
 
-                    var take = slide_event.ActiveTake.Media;
+                    var media = slide_event.ActiveTake.Media;
 
-                    if (take != null)
+                    if (media != null)
                     {
-                        var stream = take.GetVideoStreamByIndex (0);
+                        var stream = media.GetVideoStreamByIndex (0);
 
                         if (stream != null)
                         {
@@ -835,7 +835,7 @@ namespace Presto
             //
             VideoTrack track;
 
-            Timecode transition_time_2 = transition_time.divide (2.0);
+            Timecode half_transition_time = transition_time.divide (2.0);
 
             // The old track and all "Slide n" markers are removed before rebuilding, so results
             // are never applied twice.
@@ -865,14 +865,14 @@ namespace Presto
                     // Neighbouring slides each extend half a transition into the other. With a 1 s
                     // transition, slides at 10, 20 and 30 s give the middle event 19.5–30.5 s.
                     if (next_slide.Value.Index >= 0)
-                        next_slide_start += transition_time_2;
+                        next_slide_start += half_transition_time;
 
                     // Pulled back only when the previous entry is a slide and the start is at
                     // least one transition in, so it stays above zero.
                     if (i > 0 && this_slide_start >= transition_time)
                     {
                         if (m_slides.ElementAt (i - 1).Value.Index >= 0)
-                            this_slide_start -= transition_time_2;
+                            this_slide_start -= half_transition_time;
                     }
 
                     if (add_markers)
