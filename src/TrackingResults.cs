@@ -89,8 +89,6 @@ namespace Presto {
                 m_legacy_format    = !input.Equals("media");
 
                 if (m_legacy_format) {
-                    m_legacy_format = true;
-
                     string[] main_parts = input.Split('/');
                     string string_data  = null;
                     // Without a slash the hash stays 0, which disables the moved-events check in
@@ -420,15 +418,15 @@ namespace Presto {
             SetYFilteredArray(Filter1D.median(Filter1D.median(raw_y, 11), 11));
 
             // Holds the filtered widths, which limited_median uses as its reference.
-            double[] y_filt = m_absolute_detections.Select(kvp => kvp.Value.Width_filtered).ToArray();
+            double[] width_filt = m_absolute_detections.Select(kvp => kvp.Value.Width_filtered).ToArray();
 
             // The floor is 0.75. Example: a presenter width of 6 gives 1.0, and a width of 4 gives
             // 0.75.
             double thld = Math.Max(0.75, presenter_size.Width / 2 - 2.0);
             double[] x_raw = m_absolute_detections.Select(kvp => kvp.Value.X).ToArray();
-            x_raw = Filter1D.limited_median(x_raw, 5, y_filt, thld);
+            x_raw = Filter1D.limited_median(x_raw, 5, width_filt, thld);
 
-            x_raw = Filter1D.limited_median(x_raw, 5, y_filt, thld);
+            x_raw = Filter1D.limited_median(x_raw, 5, width_filt, thld);
 
             SetXFilteredArray(x_raw);
 
@@ -594,7 +592,7 @@ namespace Presto {
 
             Cull();
 
-            VideoMotionBounds presenter_only = null;
+            VideoMotionBounds last_bounds = null;
 
             {   // perform operations that relate to transition effects first (based on straight read of the layout, no content)
                 Layout                  last_layout   = null;
@@ -666,7 +664,7 @@ namespace Presto {
             }
             {
                 event_index = 0;
-                presenter_only = null;
+                last_bounds = null;
 
                 // The sequence must contain at least one item, because the first becomes the
                 // current layout. layout_consumed is true when there is only one.
@@ -683,7 +681,7 @@ namespace Presto {
 
                 // Half a frame is the tolerance for matching keyframes; at 30 fps this is about
                 // 16.7 ms.
-                double zero_raw_frames_in_ms = Timecode.FromFrames(1).ToMilliseconds() / 2;
+                double half_frame_ms = Timecode.FromFrames(1).ToMilliseconds() / 2;
                 
                 foreach (KeyValuePair<Timecode, DetectionInfo> kvp in m_absolute_detections) {
 
@@ -720,10 +718,10 @@ namespace Presto {
                             // When the next event starts less than 1 s after the previous one
                             // ends, its zero keyframe takes the last bounds so the crop carries
                             // across. The keyframe search threshold restarts for each event.
-                            if (last_event_index != event_index && presenter_only != null) {
+                            if (last_event_index != event_index && last_bounds != null) {
                                 if (TimecodeExt.ToSeconds(ve.Start - EventList[last_event_index].End) < 1.0) {
                                     VideoMotionKeyframe vmk = VegasUtil.GetOrCreateVideoMotionKeyframeAtZero(ve.VideoMotion.Keyframes);
-                                    vmk.Bounds = presenter_only;
+                                    vmk.Bounds = last_bounds;
                                     vmk.Smoothness = 0.5f;
                                     kept_frame_zero[event_index] = true;
                                 }
@@ -745,7 +743,7 @@ namespace Presto {
                                 if (kvp.Value.State == DetectionInfo.KeyframeState.NotProcessed
                                     || kvp.Value.State == DetectionInfo.KeyframeState.Layout) {
 
-                                    keyframe = VegasUtil.FindVideoMotionKeyframe(ve.VideoMotion.Keyframes, ref next_frame_threshold, event_relative_time, zero_raw_frames_in_ms);
+                                    keyframe = VegasUtil.FindVideoMotionKeyframe(ve.VideoMotion.Keyframes, ref next_frame_threshold, event_relative_time, half_frame_ms);
 
                                     if (keyframe == null && kvp.Value.State == DetectionInfo.KeyframeState.NotProcessed) {
                                         kvp.Value.State = DetectionInfo.KeyframeState.ManuallyDeleted;
@@ -823,10 +821,10 @@ namespace Presto {
                            
                             // Bounds list the corners clockwise from the top left. They are also
                             // kept to carry across into the next event.
-                            presenter_only  = new VideoMotionBounds(box.Left, box.Top, box.Right, box.Top,
+                            last_bounds     = new VideoMotionBounds(box.Left, box.Top, box.Right, box.Top,
                                                                     box.Right, box.Bottom, box.Left, box.Bottom);
 
-                            keyframe.Bounds     = presenter_only;
+                            keyframe.Bounds     = last_bounds;
                             keyframe.Smoothness = 0.75f;
                         }
                    }
@@ -845,14 +843,14 @@ namespace Presto {
 
                 foreach (PanCropKeyFrame keyframe in pan_crop_keyframes) {
 
-                    VideoMotionKeyframes keyframes = (keyframe.TheEvent as VideoEvent).VideoMotion.Keyframes;
+                    VideoMotionKeyframes keyframes = keyframe.TheEvent.VideoMotion.Keyframes;
 
                     VideoMotionKeyframe vmk_match = keyframes.FirstOrDefault(k => k.Position == keyframe.EventRelativeTime);
                     if (vmk_match != null) {
 
-                        DetectionInfo di = FindLayoutRecord(m_absolute_detections, keyframe.AbsoluteTime, zero_raw_frames_in_ms);
+                        DetectionInfo di = FindLayoutRecord(m_absolute_detections, keyframe.AbsoluteTime, half_frame_ms);
                         if (di == null)
-                            (keyframe.TheEvent.VideoMotion.Keyframes as VideoMotionKeyframes).Remove(vmk_match);
+                            keyframe.TheEvent.VideoMotion.Keyframes.Remove(vmk_match);
                     }
                 }
 
