@@ -81,7 +81,6 @@ namespace Presto
         public static int FullEventHash(VideoEvent event_, Timecode frame_period, int frame_height)
         {
             int hash = (int)frame_period.ToMilliseconds() ^ frame_height;
-            Media video_media = event_.ActiveTake.Media;
             hash ^= Util.StringHash(Path.GetFileName(VegasUtil.GetMediaPath(event_)));
 
             foreach (VideoMotionKeyframe kf in event_.VideoMotion.Keyframes)
