@@ -828,9 +828,9 @@ namespace Presto
                 {
                     if (e.IsVideo() == true)
                     {
-                        VideoStream ve = (e as VideoEvent).ActiveTake.MediaStream as VideoStream;
-                        largest_event.Width = Math.Max((int)Math.Round(ve.Width * ve.PixelAspectRatio), largest_event.Width);
-                        largest_event.Height = Math.Max(ve.Height, largest_event.Height);
+                        VideoStream vs = (e as VideoEvent).ActiveTake.MediaStream as VideoStream;
+                        largest_event.Width = Math.Max((int)Math.Round(vs.Width * vs.PixelAspectRatio), largest_event.Width);
+                        largest_event.Height = Math.Max(vs.Height, largest_event.Height);
                     }
                 }
             }

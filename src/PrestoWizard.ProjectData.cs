@@ -360,7 +360,7 @@ namespace Presto
 
             using (var undo = new UndoBlock("Restore Presto slide list"))
             {
-                string[] arr = filenames_string.Split(';');
+                string[] listed_names = filenames_string.Split(';');
 
                 foreach (Media m in m_vegas.Project.MediaPool)
                 {
@@ -368,7 +368,7 @@ namespace Presto
 
                     // Any pool media with a listed file name is marked, whatever its folder.
                     // Existing marks are left untouched.
-                    if (arr.Contains(filename))
+                    if (listed_names.Contains(filename))
                     {
                         int slide_index = 0;
 
@@ -388,11 +388,11 @@ namespace Presto
 
             using (var undo = new UndoBlock("Restore Presto tracking data"))
             {
-                var arr = all_tracking_data_sets.Split('|');
+                var data_sets = all_tracking_data_sets.Split('|');
                 var mediafilename_list = new List<string>();
                 var trackingdata_list = new List<string>();
 
-                foreach (var each_set in arr)
+                foreach (var each_set in data_sets)
                 {
                     // Each set is "filename:data", the first field being the file name and the
                     // second the tracking data.
